@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace SevenDays.CustomElements
+{
+    public class CustomPickerNoBorder : Picker
+    {
+    }
+}

@@ -1,0 +1,27 @@
+using SevenDays.Models;
+using Xamarin.Forms;
+
+namespace SevenDays.DataTemplateSelectors
+{
+    public class GoalsDataTemplateSelector : DataTemplateSelector
+    {
+        public DataTemplate GoalHeaderTemplate { get; set; }
+
+        public DataTemplate GoalItemTemplate { get; set; }
+
+        public DataTemplate NoGoalsCreatedTemplate { get; set; }
+
+        protected override DataTemplate OnSelectTemplate(object item, BindableObject container)
+        {
+            switch (((GoalsDisplayModel)item).DisplayType)
+            {
+                case 1:
+                    return GoalHeaderTemplate;
+                case 3:
+                    return NoGoalsCreatedTemplate;
+            }
+
+            return GoalItemTemplate;
+        }
+    }
+}

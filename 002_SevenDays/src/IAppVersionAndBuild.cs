@@ -1,0 +1,7 @@
+namespace SevenDays
+{
+    public interface IAppVersionAndBuild
+    {
+        string GetVersionNumber();
+    }
+}

@@ -1,0 +1,7 @@
+namespace SevenDays
+{
+    public interface IRequestRating
+    {
+        void ReqRating();
+    }
+}

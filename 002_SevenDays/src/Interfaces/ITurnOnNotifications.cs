@@ -1,0 +1,8 @@
+namespace SevenDays.Interfaces
+{
+    public interface ITurnOnNotifications
+    {
+        void TurnOn(long userid);
+        void ResetBadge();
+    }
+}

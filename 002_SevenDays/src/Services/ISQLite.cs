@@ -1,0 +1,7 @@
+namespace SevenDays.Services
+{
+    public interface ISQLite
+    {
+        SQLite.SQLiteConnection GetConnection();
+    }
+}

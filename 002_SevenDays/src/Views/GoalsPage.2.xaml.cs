@@ -1,0 +1,26 @@
+using System;
+using SevenDays.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace SevenDays.Views
+{
+    public partial class GoalsPage : ContentPage
+    {
+        /// <summary>
+        /// Scrolls the goal list so the index carried in args sits at the top, without animation.
+        /// </summary>
+        private void OnScrollToGoal(object sender, object args)
+        {
+            // Unconvertible or out-of-range positions throw here and are swallowed, so bad
+            // requests do nothing.
+            try
+            {
+                var id = Convert.ToInt32(args);
+                CollectionViewGoals.ScrollTo(id, position: ScrollToPosition.Start, animate: false);  
+            }
+            catch { }
+        
+          }
+    }
+}

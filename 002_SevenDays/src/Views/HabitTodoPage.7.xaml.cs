@@ -1,0 +1,64 @@
+using Xamarin.Forms;
+
+namespace SevenDays.Views
+{
+    public partial class HabitTodoPage : ContentPage
+    {
+        /// <summary>
+        /// Builds the view shown when the to-do list is empty: icon, message and a "Refresh" link.
+        /// Returned as object, so callers must cast it to a View.
+        /// </summary>
+        private object LoadUpToDateTemplate()
+        {
+            var layout = new StackLayout
+            {
+                Padding = new Thickness(14, 50, 14, 14),
+                Margin = new Thickness(0),
+                Spacing = 12
+            };
+
+            var image = new Image
+            {
+                Source = ImageSource.FromFile("icons8facebooklike96.png"),
+                HeightRequest = 24
+            };
+            layout.Children.Add(image);
+
+            var messageLabel = new Label
+            {
+                Text = "You are up to date!",
+                FontAttributes = FontAttributes.None
+            };
+            // Page resources take precedence; otherwise the app-level style is used, and that
+            // indexer throws if the key is missing there too.
+            messageLabel.Style = (Style)(Resources.TryGetValue("StyleSecondaryLabel", out var style)
+                ? style
+                : Application.Current.Resources["StyleSecondaryLabel"]);
+            messageLabel.FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label));
+            messageLabel.HorizontalOptions = LayoutOptions.Fill;
+            messageLabel.HorizontalTextAlignment = TextAlignment.Center;
+            layout.Children.Add(messageLabel);
+
+            var refreshLabel = new Label
+            {
+                Text = "Refresh",
+                FontAttributes = FontAttributes.Bold,
+                TextColor = new Color(0.019607843831181526, 0.6392157077789307, 0.9019607901573181, 1),
+                FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
+                HorizontalOptions = LayoutOptions.Fill,
+                HorizontalTextAlignment = TextAlignment.Center
+            };
+
+            var tapGesture = new TapGestureRecognizer { NumberOfTapsRequired = 1 };
+            // Binds through the element named HabitTodosListPage, so the tap runs that element's
+            // BindingContext.LoadItemsCommand; if the name is not found, the binding source is
+            // null.
+            tapGesture.SetBinding(TapGestureRecognizer.CommandProperty,
+                new Binding("BindingContext.LoadItemsCommand", source: this.FindByName<object>("HabitTodosListPage")));
+            refreshLabel.GestureRecognizers.Add(tapGesture);
+            layout.Children.Add(refreshLabel);
+
+            return layout;
+        }
+    }
+}
