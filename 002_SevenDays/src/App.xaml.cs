@@ -56,6 +56,9 @@ namespace SevenDays
             SyncfusionLicenseProvider.RegisterLicense("YOUR-SYNCFUSION-LICENSE-KEY");
 
             InitializeComponent();
+            // Registered before the shell is created so pages resolving the notification service
+            // through DependencyService find it.
+            DependencyService.Register<NotificationHubService>();
 
             // Both Mondays start equal; the loaded week moves away from the current one only when
             // the user navigates.

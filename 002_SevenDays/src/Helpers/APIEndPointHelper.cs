@@ -13,7 +13,7 @@ namespace SevenDays.Helpers
 {
     public static class APIEndPointHelper
     {
-        static string apiUrl = "https://functions-host.example/api/";
+        public static string apiUrl { get; set; } = "https://functions-host.example/api/";
         static string azureFunctionKey = "YOUR_FUNCTION_KEY";
         static string appJson = "application/json";
 

@@ -94,7 +94,7 @@ namespace SevenDays.Helpers
 
 			return true;
 		}
-		public static async Task<bool> UserUpdate(UserModel user, bool showLoading)
+		public static async Task<bool> UserUpdate(UserModel user, bool showLoading = false)
 		{
 			bool success = false;
 
@@ -105,7 +105,7 @@ namespace SevenDays.Helpers
 
 			return success;
 		}
-		public static async Task<bool> UserSetTimeHourOffset(UserModel user, bool showLoading)
+		public static async Task<bool> UserSetTimeHourOffset(UserModel user, bool showLoading = false)
 		{
 			bool success = false;
 
@@ -252,7 +252,7 @@ namespace SevenDays.Helpers
 
 
 		//[----- Friends  -----]
-		public static async Task<string> FriendsConnectCode(int refresh)
+		public static async Task<string> FriendsConnectCode(int refresh = 0)
 		{
 			string APIMethod = "friends/connectcode" + "?refresh=" + refresh;
 			string code = "";
@@ -522,7 +522,7 @@ namespace SevenDays.Helpers
 			}
 			return chats;
 		}
-		public static async Task<List<ChatMessageModel>> ChatMessages(long friendUserID, long lastMsgID, bool showLoading)
+		public static async Task<List<ChatMessageModel>> ChatMessages(long friendUserID, long lastMsgID, bool showLoading = false)
 		{
 			APIResponseModel response = await APIEndPointHelper.APICall("chat/messages" + "?frienduserid=" + friendUserID + "&lastmsgid=" + lastMsgID, null, "GET", true, showLoading);
 			List<ChatMessageModel> chats = new List<ChatMessageModel>();
@@ -532,7 +532,7 @@ namespace SevenDays.Helpers
 			}
 			return chats;
 		}
-		public static async Task<ChatMessageModel> ChatMessageInsert(ChatMessageModel chatMessage, bool showLoading)
+		public static async Task<ChatMessageModel> ChatMessageInsert(ChatMessageModel chatMessage, bool showLoading = false)
 		{
 			APIResponseModel response = await APIEndPointHelper.APICall("chat/messageinsert", chatMessage, "POST", true, showLoading);
 			if (response.Success)

@@ -38,7 +38,7 @@ namespace SevenDays.Helpers
         /// <param name="full"></param>
         /// <param name="defaultReturn"></param>
         /// <returns></returns>
-        public static int CalcPercentageInt(decimal section, decimal full, int defaultReturn)
+        public static int CalcPercentageInt(decimal section, decimal full, int defaultReturn = 0)
         {
             var results = defaultReturn;
             // Zero or negative values return the default, which also avoids division by zero.

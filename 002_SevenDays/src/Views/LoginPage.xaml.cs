@@ -4,7 +4,6 @@ using Xamarin.Forms;
 using SevenDays.Helpers;
 using SevenDays.Models;
 using SevenDays.CustomElements;
-using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 
 namespace SevenDays.Views
 {
@@ -73,7 +72,7 @@ namespace SevenDays.Views
                 // page.
                 if (IsBusy) return;
                 IsBusy = true;
-                await Navigation.PushAsync(new AccountCreationCountryPage());
+                await Navigation.PushAsync(new AccountCreationCountryPage(null));
                 IsBusy = false;
             }
             catch (Exception ex)

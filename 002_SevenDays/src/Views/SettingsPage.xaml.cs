@@ -137,7 +137,7 @@ namespace SevenDays.Views
                     user.ProfileImage = blobKey;
                     App.Database.UserUpdate(user);
 
-                    await APIHelper.UserUpdate(user, synchronous: false);
+                    await APIHelper.UserUpdate(user, showLoading: false);
                     ImageProfile.Source = filePath;
                 }
             }
