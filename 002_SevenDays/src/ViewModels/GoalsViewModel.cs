@@ -411,9 +411,6 @@ namespace SevenDays.ViewModels
                 goalsMonth = goalsMonth.OrderBy(n => n.GroupName).ThenBy(n => n.Name).ToList();
             else
                 goalsMonth = goalsMonth.OrderBy(n => n.Name).ToList();
-            // This reorders by Name alone, so the insert position follows name order even in
-            // grouped mode.
-            goalsMonth = goalsMonth.OrderBy(n => n.Name).ToList();
             int insertIndexMonth = goalsMonth.IndexOf(newGoal);
 
             // The item's position within its month is offset from the header: header index +

@@ -379,8 +379,8 @@ namespace SevenDays.Views
                         }
                         IsBusy = true;
 
-                        // Deletes the local row. The GoalGet below then finds nothing, so the
-                        // "21|" log is written only if the row is still present.
+                        // Read before deleting, so the "21|" log below still has the name.
+                        GoalModel goal = App.Database.GoalGet(GoalID);
                         App.Database.GoalDelete(GoalID);
 
                         // IsBusy is cleared here and again in finally.
@@ -393,8 +393,6 @@ namespace SevenDays.Views
 
                         if (GeneralHelper.HasInternetAccess())
                         {
-                            GoalModel goal = App.Database.GoalGet(GoalID);
-
                             if (goal != null)
                             {
                                 await GeneralHelper.Logs("21|" + goal.Name);

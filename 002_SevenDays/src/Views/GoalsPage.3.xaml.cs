@@ -12,7 +12,7 @@ namespace SevenDays.Views
 			// The factory runs once per group header the list creates, so each header gets its own
 			// grid and labels; the bindings resolve against that group's GoalsDisplayModel.
 			return new DataTemplate(() => {
-				var grid = new Grid {Style = (Style)Resources["StyleSecondaryBgGrid"], HorizontalOptions = LayoutOptions.FillAndExpand, Margin = new Thickness(0, 0, 0, 5), Padding = new Thickness(8, 4, 9, 4) };
+				var grid = new Grid {Style = (Style)FindResource("StyleSecondaryBgGrid"), HorizontalOptions = LayoutOptions.FillAndExpand, Margin = new Thickness(0, 0, 0, 5), Padding = new Thickness(8, 4, 9, 4) };
 				grid.RowDefinitions.Add(new RowDefinition { Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString ("*") });
 				grid.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString ("*") });
 				// Fixed widths: 100 for the progress bar and 50 for the completion label; the star
@@ -22,11 +22,10 @@ namespace SevenDays.Views
 
 				//Group Header name and Years, on the left
 				var groupNameAndYearsLayout = new StackLayout { Orientation = StackOrientation.Horizontal, Spacing = 4 };
-				// Resources is looked up by key at template creation; a missing key throws when
-				// the first header is built, not at page load.
-				var groupNameLabel = new Label { Style = (Style)Resources["StyleGroupHeaderLabel"], FontSize = (double)new FontSizeConverter().ConvertFromInvariantString("Small"), FontAttributes = (FontAttributes)new FontAttributesConverter().ConvertFromInvariantString("Bold"), VerticalOptions = LayoutOptions.Center, VerticalTextAlignment = (TextAlignment)new TextAlignmentConverter().ConvertFromInvariantString ("Center")};
+				// Styles come from the page's resources or, failing that, the application's.
+				var groupNameLabel = new Label { Style = (Style)FindResource("StyleGroupHeaderLabel"), FontSize = (double)new FontSizeConverter().ConvertFromInvariantString("Small"), FontAttributes = (FontAttributes)new FontAttributesConverter().ConvertFromInvariantString("Bold"), VerticalOptions = LayoutOptions.Center, VerticalTextAlignment = (TextAlignment)new TextAlignmentConverter().ConvertFromInvariantString ("Center")};
 				groupNameLabel.SetBinding(Label.TextProperty, new Binding(nameof(GoalsDisplayModel.HeaderGroupName)));
-				var groupYearsLabel = new Label { Style = (Style)Resources["StyleGroupHeaderSecondaryLabel"], FontSize = (double)new FontSizeConverter().ConvertFromInvariantString("12"), HorizontalOptions = LayoutOptions.Start, VerticalOptions = LayoutOptions.Center, VerticalTextAlignment = (TextAlignment)new TextAlignmentConverter().ConvertFromInvariantString ("Center")};
+				var groupYearsLabel = new Label { Style = (Style)FindResource("StyleGroupHeaderSecondaryLabel"), FontSize = (double)new FontSizeConverter().ConvertFromInvariantString("12"), HorizontalOptions = LayoutOptions.Start, VerticalOptions = LayoutOptions.Center, VerticalTextAlignment = (TextAlignment)new TextAlignmentConverter().ConvertFromInvariantString ("Center")};
 				groupYearsLabel.SetBinding(Label.TextProperty, new Binding(nameof(GoalsDisplayModel.HeaderYearLabel)));
 				groupNameAndYearsLayout.Children.Add(groupNameLabel);
 				groupNameAndYearsLayout.Children.Add(groupYearsLabel);
@@ -40,7 +39,7 @@ namespace SevenDays.Views
 				grid.Children.Add(progressBar, 1, 0);
 
 
-				var groupCompleteLabel = new Label { FontSize = (double)new FontSizeConverter().ConvertFromInvariantString("12"), VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.End, VerticalTextAlignment = (TextAlignment)new TextAlignmentConverter().ConvertFromInvariantString ("Center"), Style = (Style)Resources["StyleGroupHeaderSecondaryLabel"]};
+				var groupCompleteLabel = new Label { FontSize = (double)new FontSizeConverter().ConvertFromInvariantString("12"), VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.End, VerticalTextAlignment = (TextAlignment)new TextAlignmentConverter().ConvertFromInvariantString ("Center"), Style = (Style)FindResource("StyleGroupHeaderSecondaryLabel")};
 				groupCompleteLabel.SetBinding(Label.TextProperty, new Binding(nameof(GoalsDisplayModel.HeaderCompleteLabel)));
 				grid.Children.Add(groupCompleteLabel, 2, 0);
 

@@ -4,7 +4,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Microcharts;
 using Microcharts.Forms;
-using SevenDays.CoachMark;
 using Acr.UserDialogs;
 using SevenDays.ViewModels;
 using SevenDays.Models;
@@ -32,7 +31,7 @@ namespace SevenDays.Views
 		/// Builds one goal row for a list DataTemplate, so it is created once per realized row and
 		/// every binding without an explicit Source resolves against that row's goal item.
 		/// </summary>
-		private object LoadDataTemplate()
+		private object LoadGoalItemTemplate()
 		{
                 StackLayout imgStackLayout = new StackLayout
                 {

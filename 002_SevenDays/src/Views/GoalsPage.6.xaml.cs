@@ -8,7 +8,7 @@ namespace SevenDays.Views
         /// Builds the empty-state card content and returns it as object, so that it can serve as a
         /// DataTemplate factory.
         /// </summary>
-        object LoadDataTemplate()
+        object LoadNoGoalsCreatedTemplate()
         {
             object frameStyle;
             // Page-level resources take priority; the application dictionary is the fallback. If
