@@ -126,7 +126,7 @@ namespace SevenDays.Helpers
 
                 InAppBillingPurchase purchase = purchases?.OrderByDescending(n => n.TransactionDateUtc)?.FirstOrDefault();
 
-                if (purchase != null && purchase.TransactionDateUtc > DateTime.UtcNow)
+                if (purchase != null)
                 {
                     return InAppPurchaseToModel(purchase, user.UserID);
                 }

@@ -16,7 +16,7 @@ namespace SevenDays.Helpers
 
             for (DateTime loopDate = today; start <= loopDate;)
             {
-                if (incomplete.Any(n => n.Date >= loopDate && n.Date < loopDate.AddDays(days) && n.Status == 2))                    // Streak Freeze
+                if (incomplete.Any(n => n.Date >= loopDate && n.Date < loopDate.AddDays(days) && n.Status == 2))                    // Failed ends the streak
                 {
                     finished = true;
                     count = 0;

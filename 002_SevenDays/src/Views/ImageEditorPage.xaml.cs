@@ -124,8 +124,8 @@ namespace SevenDays.Views
                     else if (ImgType == 2)
                     {
                         // Profile pictures store the bare blob name, while goals store a full URL
-                        // built from it.
-                        string azureConnection = $"https://imagestore.example/images/{blob}";
+                        // built from it on the same images base.
+                        string azureConnection = AppConstants.UserPictureUrl + blob;
 
                         GoalModel goal = App.Database.GoalGet(GoalID);
                         goal.ImageUrl = azureConnection;

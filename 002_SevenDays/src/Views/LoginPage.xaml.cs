@@ -193,6 +193,7 @@ namespace SevenDays.Views
             user.SettingSeenGuideHabits = false;
             user.SettingSeenGuideGoals = false;
             user.SettingPaymentSeenWarning = false;
+            user.SettingCompletedIntro = true;
 
             App.Database.UserInsert(user);
             Application.Current.MainPage = new AppShell();

@@ -100,9 +100,9 @@ namespace SevenDays.Views
 
                     foreach (var item in output)
                     {
-                        // Recovery quotes get a green side bar and all other types blue, bound
-                        // through QuoteTypeColour.
-                        if (item.QuoteType == (int)QuoteTypeEnum.Recovery)
+                        // General quotes get a green side bar and all other types blue, bound
+                        // through QuoteTypeColour, as in the view model's list.
+                        if (item.QuoteType == (int)QuoteType.General)
                         {
                             item.QuoteTypeColour = "#5BC236";
                         }

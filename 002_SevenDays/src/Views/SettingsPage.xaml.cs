@@ -64,7 +64,11 @@ namespace SevenDays.Views
             {
                 if (await DisplayAlert("Reset All Data!", "The app will be fully reset and all data will be deleted. You cannot undo this action.", "DELETE ALL DATA", "Cancel"))
                 {
-                    App.Database.DatabaseReset(resetStartData: true);
+                    // The user row is kept so the app stays signed in, as after "Delete All My Data".
+                    App.Database.DatabaseReset(dropUserTable: false);
+
+                    ((App)Application.Current).UpdateCalendar = true;
+                    ((App)Application.Current).GlobalGoalsFilterChanged = true;
                 }
             }
             catch (Exception ex)
@@ -81,7 +85,7 @@ namespace SevenDays.Views
         {
             try
             {
-                _ = Shell.Current.Navigation.PushModalAsync(new ProfileDetailsPage(editMode: true));
+                _ = Shell.Current.Navigation.PushModalAsync(new ProfileDetailsPage(showDeleteDataButton: true));
             }
             catch (Exception ex)
             {
