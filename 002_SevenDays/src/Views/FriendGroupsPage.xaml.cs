@@ -349,7 +349,7 @@ public partial class FriendGroupsPage : ContentPage
     /// </summary>
     /// <param name="sender">Sender</param>
     /// <param name="e">Arguments</param>
-    private void CustomEntryNoBorder_TextChanged(object sender, TextChangedEventArgs e)
+    private void CustomEntryNoBorder_TextChanged(object sender, FocusEventArgs e)
     {
         try
         {

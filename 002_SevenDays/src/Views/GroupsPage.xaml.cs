@@ -211,7 +211,7 @@ namespace SevenDays.Views
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void CustomEntryNoBorder_TextChanged(object sender, TextChangedEventArgs e)
+        private void CustomEntryNoBorder_TextChanged(object sender, FocusEventArgs e)
         {
             try
             {

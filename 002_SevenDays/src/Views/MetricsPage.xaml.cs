@@ -161,7 +161,7 @@ namespace SevenDays.Views
             }
         }
 
-        private void CustomEntryNoBorder_TextChanged(object sender, TextChangedEventArgs e)
+        private void CustomEntryNoBorder_TextChanged(object sender, FocusEventArgs e)
         {
             try
             {
