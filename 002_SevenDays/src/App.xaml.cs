@@ -104,7 +104,7 @@ namespace SevenDays
                 else if (GlobalAndroidNotificationFriendID > 0)
                 {
                     if (page.ToString().ToLower().Contains(currentPage))
-                        Shell.Current.CurrentItem = Shell.Current.CurrentItem.Items.Where(n => n.Title == "Friends").FirstOrDefault();
+                        Shell.Current.CurrentItem.CurrentItem = Shell.Current.CurrentItem.Items.Where(n => n.Title == "Friends").FirstOrDefault();
                     GlobalAndroidNotificationFriendID = 0;
                 }
             }

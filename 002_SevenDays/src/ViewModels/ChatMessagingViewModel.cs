@@ -191,7 +191,7 @@ namespace SevenDays.ViewModels
                     };
 
                     var result = await APIHelper.ChatMessageInsert(message);
-                    if (result.MsgID > 0)
+                    if (result != null && result.MsgID > 0)
                     {
                         result.SentText = CalendarHelper.DaysAgo(result.Sent);
                         App.Database.ChatMessageUpsert(result);

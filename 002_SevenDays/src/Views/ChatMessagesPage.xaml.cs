@@ -142,9 +142,9 @@ namespace SevenDays.Views
                     //Save message through the API.
                     message = await APIHelper.ChatMessageInsert(message);
 
-                    // A MsgID of zero or less means the server did not store the message, so the
-                    // typed text is kept for retry.
-                    if (message.MsgID > 0)
+                    // No message back (a failed call) or a MsgID of zero or less means the server
+                    // did not store the message, so the typed text is kept for retry.
+                    if (message != null && message.MsgID > 0)
                     {
                         message.SentText = CalendarHelper.DaysAgo(message.Sent);
 

@@ -45,7 +45,7 @@ namespace SevenDays.Views
             FrameLastActionDot.BackgroundColor = Color.FromHex(stats.LastActionColour);
 
             //Group Complete
-            ProgressBarWeekComplete.Progress = Stats.WeekComplete;
+            ProgressBarWeekComplete.Progress = (double)Stats.WeekComplete;
             LabelWeekCompleteText.Text = Stats.WeekCompleteText;
             LabelBestWeekCompleteText.Text = Stats.BestWeekCompleteText;
 

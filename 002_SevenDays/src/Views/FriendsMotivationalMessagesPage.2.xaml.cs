@@ -24,11 +24,6 @@ namespace SevenDays.Views
 		private CustomEntryNoBorder CustEntry8;
 		private CustomEntryNoBorder CustEntry100;
 
-		public FriendsMotivationalMessagesPage()
-		{
-			InitializeComponent();
-		}
-
 		/// <summary>
 		/// Builds the page in code: a fixed 50-unit title row, a 1-unit separator row, then an
 		/// auto-height row holding the scrollable message list.

@@ -14,8 +14,8 @@ namespace SevenDays.Views
         long FriendUserID;
 
         /// <summary>
-        /// Messages are matched to fields by name: a stored MsgID of N fills the control named
-        /// "CustEntryN", so MsgID values must match the entry names declared in the XAML page.
+        /// Messages are matched to fields by number: a stored MsgID of N fills the field
+        /// CustEntryN, so MsgID values must match the entries built in InitializeComponent.
         /// </summary>
         public FriendsMotivationalMessagesPage(long friendUserID)
         {
@@ -30,16 +30,37 @@ namespace SevenDays.Views
                 {
                     foreach (var item in list)
                     {
-                        // If no control has that name, the cast yields null and setting Text
+                        // If no entry has that number, the lookup yields null and setting Text
                         // throws; the catch below stops filling at that point, leaving later
                         // messages blank without any alert.
-                        var textField = (CustomEntryNoBorder)FindByName("CustEntry" + item.MsgID.ToString());
+                        var textField = MessageEntry(item.MsgID);
                         textField.Text = item.Message;
                     }
                 }
             }
             catch
             { }
+        }
+
+        /// <summary>
+        /// The entry for a message number: 1 to 8, or 100 for the custom message; null for any
+        /// other number.
+        /// </summary>
+        CustomEntryNoBorder MessageEntry(long msgID)
+        {
+            switch (msgID)
+            {
+                case 1: return CustEntry1;
+                case 2: return CustEntry2;
+                case 3: return CustEntry3;
+                case 4: return CustEntry4;
+                case 5: return CustEntry5;
+                case 6: return CustEntry6;
+                case 7: return CustEntry7;
+                case 8: return CustEntry8;
+                case 100: return CustEntry100;
+                default: return null;
+            }
         }
 
         //CLOSE MODAL
@@ -80,7 +101,7 @@ namespace SevenDays.Views
                 if (buttonID > 0)
                 {
                     //GET MESSAGE
-                    var textField = (CustomEntryNoBorder)FindByName("CustEntry" + buttonID.ToString());
+                    var textField = MessageEntry(buttonID);
                     string text = textField.Text;
                     if (string.IsNullOrWhiteSpace(text) == false)
                     {
@@ -133,7 +154,7 @@ namespace SevenDays.Views
                 if (buttonID > 0)
                 {
                     //GET MESSAGE
-                    var textField = (CustomEntryNoBorder)FindByName("CustEntry" + buttonID.ToString());
+                    var textField = MessageEntry(buttonID);
                     string text = textField.Text;
                     if (string.IsNullOrWhiteSpace(text) == false)
                     {

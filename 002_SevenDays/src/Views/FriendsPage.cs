@@ -6,6 +6,9 @@ namespace SevenDays.Views
 {
     public partial class FriendsPage : ContentPage
     {
+        private FriendsPage FriendsItemsPage;
+        private CollectionView CollectionViewFriends;
+
         private void InitializeComponent()
         {
             FriendsItemsPage = this;
@@ -260,6 +263,223 @@ namespace SevenDays.Views
             pageGrid.Children.Add(refreshView);
 
             Content = pageGrid;
+        }
+
+        /// <summary>
+        /// Builds one friend row for the list DataTemplate. The commands live on the page's view
+        /// model, so they bind through FriendsItemsPage; the row's own context (a
+        /// FriendsStatsModel) supplies everything else and the command parameter.
+        /// </summary>
+        private object LoadFriendItemTemplate()
+        {
+            IValueConverter colourConverter = (IValueConverter)Resources["ValueToColourConverter"];
+            IValueConverter stringConverter = (IValueConverter)Resources["StringIsNullNegativeConverter"];
+            IValueConverter imagePaddingConverter = (IValueConverter)Resources["ImagePaddingConverter"];
+
+            StackLayout rowLayout = new StackLayout
+            {
+                Padding = new Thickness(10, 0, 12, 6),
+                Margin = new Thickness(0)
+            };
+            TapGestureRecognizer rowTap = new TapGestureRecognizer
+            {
+                NumberOfTapsRequired = 1
+            };
+            rowTap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding { Source = FriendsItemsPage, Path = "BindingContext.ItemTapped" });
+            rowTap.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding { Path = "." });
+            rowLayout.GestureRecognizers.Add(rowTap);
+
+            Frame rowFrame = new Frame
+            {
+                HasShadow = false,
+                CornerRadius = 6,
+                Padding = new Thickness(12, 10, 8, 10),
+                Style = FindStyle("StyleBgFrame")
+            };
+
+            Grid rowGrid = new Grid
+            {
+                RowSpacing = 2,
+                ColumnSpacing = 10
+            };
+            rowGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            rowGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            rowGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+            rowGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+            rowGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+            rowGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+            rowGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+            rowGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+
+            // Profile picture, clipped to a circle
+            Frame imageFrame = new Frame
+            {
+                CornerRadius = 22,
+                Padding = new Thickness(0),
+                HasShadow = false,
+                IsClippedToBounds = true,
+                BackgroundColor = Color.Transparent,
+                VerticalOptions = LayoutOptions.Center
+            };
+            imageFrame.SetBinding(VisualElement.HeightRequestProperty, new Binding("ProfileImage", converter: imagePaddingConverter));
+            imageFrame.SetBinding(VisualElement.WidthRequestProperty, new Binding("ProfileImage", converter: imagePaddingConverter));
+            Image profileImage = new Image
+            {
+                Aspect = Aspect.AspectFill
+            };
+            profileImage.SetBinding(Image.SourceProperty, "ProfileImage");
+            imageFrame.Content = profileImage;
+            Grid.SetRow(imageFrame, 0);
+            Grid.SetRowSpan(imageFrame, 2);
+            Grid.SetColumn(imageFrame, 0);
+            rowGrid.Children.Add(imageFrame);
+
+            // Name, led by the rank on the user's own row
+            StackLayout nameLayout = new StackLayout
+            {
+                Orientation = StackOrientation.Horizontal,
+                Spacing = 4,
+                VerticalOptions = LayoutOptions.End
+            };
+            Label rankLabel = new Label
+            {
+                FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
+                FontAttributes = FontAttributes.Bold,
+                Style = FindStyle("StylePrimaryLabel")
+            };
+            rankLabel.SetBinding(Label.TextProperty, "FriendsRank");
+            rankLabel.SetBinding(VisualElement.IsVisibleProperty, new Binding("FriendsRank", converter: stringConverter));
+            nameLayout.Children.Add(rankLabel);
+            Label nameLabel = new Label
+            {
+                FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
+                FontAttributes = FontAttributes.Bold,
+                MaxLines = 1,
+                LineBreakMode = LineBreakMode.TailTruncation,
+                Style = FindStyle("StylePrimaryLabel")
+            };
+            nameLabel.SetBinding(Label.TextProperty, "Name");
+            nameLayout.Children.Add(nameLabel);
+            Grid.SetRow(nameLayout, 0);
+            Grid.SetColumn(nameLayout, 1);
+            rowGrid.Children.Add(nameLayout);
+
+            // Last action (coloured dot and time) and the group badge
+            StackLayout detailLayout = new StackLayout
+            {
+                Orientation = StackOrientation.Horizontal,
+                Spacing = 6,
+                VerticalOptions = LayoutOptions.Start
+            };
+            Frame actionDot = new Frame
+            {
+                Padding = new Thickness(0),
+                HasShadow = false,
+                HeightRequest = 8,
+                WidthRequest = 8,
+                CornerRadius = 4,
+                VerticalOptions = LayoutOptions.Center
+            };
+            actionDot.SetBinding(VisualElement.BackgroundColorProperty, "LastActionColour");
+            detailLayout.Children.Add(actionDot);
+            Label actionLabel = new Label
+            {
+                FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
+                MaxLines = 1,
+                VerticalOptions = LayoutOptions.Center,
+                Style = FindStyle("StylePrimaryLabel")
+            };
+            actionLabel.SetBinding(Label.TextProperty, "LastActionDaysAgo");
+            detailLayout.Children.Add(actionLabel);
+            Frame groupBadge = new Frame
+            {
+                Padding = new Thickness(6, 1, 6, 1),
+                HasShadow = false,
+                CornerRadius = 8,
+                VerticalOptions = LayoutOptions.Center
+            };
+            groupBadge.SetBinding(VisualElement.BackgroundColorProperty, new Binding("GroupColourID", converter: colourConverter));
+            Label groupLabel = new Label
+            {
+                FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
+                TextColor = Color.White,
+                MaxLines = 1,
+                LineBreakMode = LineBreakMode.TailTruncation
+            };
+            groupLabel.SetBinding(Label.TextProperty, "GroupName");
+            groupBadge.Content = groupLabel;
+            detailLayout.Children.Add(groupBadge);
+            Grid.SetRow(detailLayout, 1);
+            Grid.SetColumn(detailLayout, 1);
+            rowGrid.Children.Add(detailLayout);
+
+            // Figures: this week's %, the day streak and the joint (team) day streak
+            AddFriendFigure(rowGrid, 2, "WeekCompleteText", "Week");
+            AddFriendFigure(rowGrid, 3, "DayStreak", "Streak");
+            StackLayout jointFigure = AddFriendFigure(rowGrid, 4, "TeamDayStreak", "Joint");
+            jointFigure.SetBinding(VisualElement.IsVisibleProperty, "FriendButtonsEnabled");
+
+            // Motivational message, only on a friend's row
+            ImageButton messageButton = new ImageButton
+            {
+                Source = "icons8send96.png",
+                HeightRequest = 28,
+                WidthRequest = 28,
+                BackgroundColor = Color.Transparent,
+                VerticalOptions = LayoutOptions.Center
+            };
+            messageButton.SetBinding(ImageButton.CommandProperty, new Binding { Source = FriendsItemsPage, Path = "BindingContext.OnMessageCommand" });
+            messageButton.SetBinding(ImageButton.CommandParameterProperty, new Binding { Path = "." });
+            messageButton.SetBinding(VisualElement.IsVisibleProperty, "FriendButtonsEnabled");
+            Grid.SetRow(messageButton, 0);
+            Grid.SetRowSpan(messageButton, 2);
+            Grid.SetColumn(messageButton, 5);
+            rowGrid.Children.Add(messageButton);
+
+            rowFrame.Content = rowGrid;
+            rowLayout.Children.Add(rowFrame);
+            return rowLayout;
+        }
+
+        /// <summary>
+        /// A bold value over a small caption, spanning both rows of the friend row's grid.
+        /// </summary>
+        private StackLayout AddFriendFigure(Grid rowGrid, int column, string path, string caption)
+        {
+            StackLayout figure = new StackLayout
+            {
+                Spacing = 0,
+                VerticalOptions = LayoutOptions.Center
+            };
+            Label valueLabel = new Label
+            {
+                FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
+                FontAttributes = FontAttributes.Bold,
+                HorizontalOptions = LayoutOptions.Center,
+                Style = FindStyle("StylePrimaryLabel")
+            };
+            valueLabel.SetBinding(Label.TextProperty, path);
+            figure.Children.Add(valueLabel);
+            figure.Children.Add(new Label
+            {
+                Text = caption,
+                FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
+                HorizontalOptions = LayoutOptions.Center,
+                Style = FindStyle("StylePrimaryLabel")
+            });
+            Grid.SetRow(figure, 0);
+            Grid.SetRowSpan(figure, 2);
+            Grid.SetColumn(figure, column);
+            rowGrid.Children.Add(figure);
+            return figure;
+        }
+
+        /// <summary>
+        /// The list is not grouped, so the footer never shows; it is the empty zero-height view.
+        /// </summary>
+        private object LoadFriendsFooterTemplate()
+        {
+            return CreateEmptyTemplate().CreateContent();
         }
 
         /// <summary>

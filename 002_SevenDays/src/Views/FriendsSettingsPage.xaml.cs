@@ -134,7 +134,7 @@ namespace SevenDays.Views
 
                 App.Database.UserUpdate(userNew);
 
-                // The refresh flag is only ever set here, never cleared. Saving with no changes
+                // FriendsViewModel clears the refresh flag when it reloads. Saving with no changes
                 // leaves it as it was.
                 if(userNew.SettingFriendsPageGroups != userOld.SettingFriendsPageGroups || userNew.SettingFriendsPageSort != userOld.SettingFriendsPageSort || userNew.SettingFriendsPageMe != userOld.SettingFriendsPageMe)
                 {
