@@ -805,9 +805,9 @@ namespace SevenDays.Services
                 {
                     exists = true;
                 }
-                if(!exists)
+                if(!exists && calModel.OriginalDate != null)
                 {
-                    calmodel = database.Table<CalendarModel>().Where(n => n.HabitID == calModel.HabitID && n.OriginalDate == calModel.OriginalDate).FirstOrDefault();
+                    calmodel = database.Table<CalendarModel>().Where(n => n.HabitID == calModel.HabitID && (n.OriginalDate == calModel.OriginalDate || n.Date == calModel.OriginalDate)).FirstOrDefault();
                     if(calmodel != null)
                     {
                         exists = true;

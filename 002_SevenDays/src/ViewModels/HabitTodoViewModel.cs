@@ -166,7 +166,7 @@ namespace SevenDays.ViewModels
                 // never sent to HealthKit.
                 foreach (var calRow in calEntries.Where(n => n.AppleHealth == true && n.HealthStepCount.HasValue && n.Status == 0 && (n.Date <= DateTime.Now.AddDays(1).Date)))
                 {
-                    var res = DependencyService.Get<IHealthKitIntegration>().StepCountDay(DateTime.SpecifyKind(calRow.Date, DateTimeKind.Local), calRow.CalendarID, calRow.HealthStepCount.Value);
+                    DependencyService.Get<IHealthKitIntegration>().StepCountDay(DateTime.SpecifyKind(calRow.Date, DateTimeKind.Local), calRow.CalendarID, calRow.HealthStepCount.Value);
                     FakeLoadingTime += 1;
                 }
 

@@ -1,55 +1,18 @@
 using System;
 using SevenDays.Converters;
 using SevenDays.DataTemplateSelectors;
-using SevenDays.Utils;
-using SevenDays.ViewModels;
-using Xamarin.Essentials;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 
 namespace SevenDays.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class HabitTodoPage : ContentPage
     {
         /// <summary>
-        /// Self-reference assigned in InitializeComponent; no shown code reads it.
+        /// Self-reference assigned in InitializeComponent; the templates bind the view model's
+        /// commands through it.
         /// </summary>
         private HabitTodoPage HabitTodosListPage;
         private CollectionView CollectionViewHabitTodos;
-
-#pragma warning disable CA1801 // Review unused parameters
-        public HabitTodoPage()
-#pragma warning restore CA1801 // Review unused parameters
-        {
-            InitializeComponent();
-
-            // The key only marks that the welcome was shown; its stored value is never read, so
-            // storing false still suppresses the alert on later launches.
-            if (!Preferences.ContainsKey("FirstTimeOpenHabitToDo"))
-            {
-                Preferences.Set("FirstTimeOpenHabitToDo", false);
-                var message = "Welcome to " + Constants.AppName + "!!! This is your daily habits to do list declare where your habit count for " +
-                              "the current day stands.\r\n\r\nThe weekly progress bar indicates the number of days completed this week towards " +
-                              "your weekly goal.\r\n\r\nTap on the arrows to navigate between weeks and tap the target to return to the current " +
-                              "week.\r\n\r\nTap on the menu to go to the daily habit list.";
-                var title = Constants.AppName + " habit tracker";
-                var caption = "7 days habit counter";
-                DependencyService.Get<IAlertService>().ShowAlert(title, message, caption);
-            }
-
-            // All instances of this page share one view model, so its state outlives the page.
-            BindingContext = HabitTodoViewModel.Instance;
-        }
-
-#pragma warning disable CC0091 // Use static method
-        protected override void OnAppearing()
-#pragma warning restore CC0091 // Use static method
-        {
-            // Runs on every appearance, resetting the view to the week containing today even after
-            // navigating to another week.
-            HabitTodoViewModel.Instance.WeekTapped(DateTime.Now);
-        }
 
         private static Style AppStyle(string key)
         {
@@ -68,9 +31,9 @@ namespace SevenDays.Views
 
             Resources.Add("ValueToColourConverter", new ValueToColourConverter());
 
-            var dayHeaderTemplate = new DataTemplate(LoadDayHeaderTemplate);
+            var dayHeaderTemplate = new DataTemplate(LoadGroupHeaderTemplate);
             Resources.Add("DayHeaderTemplate", dayHeaderTemplate);
-            var dayItemTemplate = new DataTemplate(LoadDayItemTemplate);
+            var dayItemTemplate = new DataTemplate(LoadHabitTodoTemplate);
             Resources.Add("DayItemTemplate", dayItemTemplate);
             var noHabitsCreated = new DataTemplate(LoadNoHabitsCreatedTemplate);
             Resources.Add("NoHabitsCreated", noHabitsCreated);
@@ -104,7 +67,7 @@ namespace SevenDays.Views
                 HeightRequest = 1,
                 Style = AppStyle("StyleSecondaryBgBoxView")
             };
-            Grid.SetRow(topLine, 1);
+            Grid.SetRow(topLine, 0);
             Grid.SetColumn(topLine, 0);
             mainGrid.Children.Add(topLine);
 

@@ -4,14 +4,8 @@ using Xamarin.Forms.Xaml;
 
 namespace SevenDays.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class HabitTodoPage : ContentPage
     {
-		public HabitTodoPage()
-        {
-
-        }
-
         /// <summary>
         /// Page-level resources take priority. The application resources are used only when the key
         /// is absent here, and the indexer there throws if the key exists in neither place.
@@ -190,6 +184,118 @@ namespace SevenDays.Views
             colourFrame.Content = cardFrame;
             root.Children.Add(colourFrame);
             return root;
+        }
+
+        /// <summary>
+        /// Builds the greeting card shown when no habit exists yet: the "Hello" name row, a hint,
+        /// three pictures and the "Create My First Habit" button.
+        /// </summary>
+        private object LoadNoHabitsCreatedTemplate()
+        {
+            var stackLayout2 = new StackLayout
+            {
+                Padding = new Thickness(10.0, 10.0, 12.0, 14.0),
+                Margin = new Thickness(0.0),
+                Spacing = 12.0
+            };
+
+            var frame = new Frame
+            {
+                Style = FindResource("StyleBgFrame") as Style,
+                HasShadow = false,
+                Padding = new Thickness(12.0, 22.0, 12.0, 22.0),
+                CornerRadius = 6f
+            };
+            // Row and column take effect only if the frame ends up inside a Grid. Its direct
+            // parent here is a StackLayout, which ignores them.
+            Grid.SetRow(frame, 0);
+            Grid.SetColumn(frame, 0);
+            // The recognizer has no command or handler attached, so a tap on the card itself
+            // does nothing.
+            frame.GestureRecognizers.Add(new TapGestureRecognizer { NumberOfTapsRequired = 1 });
+
+            var stackLayout = new StackLayout
+            {
+                Margin = new Thickness(0.0),
+                Padding = new Thickness(0.0),
+                Spacing = 14.0
+            };
+
+            var label = new Label
+            {
+                FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
+                FontAttributes = FontAttributes.Bold,
+                HorizontalTextAlignment = TextAlignment.Center
+            };
+            // The name is resolved against the card's own binding context, unlike the button's
+            // command.
+            label.SetBinding(Label.TextProperty, "HabitName");
+            stackLayout.Children.Add(label);
+
+            var label1 = new Label
+            {
+                Text = "Get started by creating your first habit.",
+                FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
+                FontAttributes = FontAttributes.None,
+                HorizontalTextAlignment = TextAlignment.Center
+            };
+            stackLayout.Children.Add(label1);
+
+            var stackLayout1 = new StackLayout
+            {
+                Margin = new Thickness(0.0, 6.0, 0.0, 0.0),
+                Padding = new Thickness(0.0),
+                Spacing = 2.0,
+                Orientation = StackOrientation.Horizontal,
+                HorizontalOptions = LayoutOptions.Center
+            };
+
+            var image = new Image
+            {
+                Source = "icons8cyclingmountainbikeskintype396.png",
+                HeightRequest = 48.0
+            };
+            stackLayout1.Children.Add(image);
+
+            var image1 = new Image();
+            // The first source is used in the light theme and the second in the dark theme.
+            // Only this picture changes with the theme.
+            image1.SetOnAppTheme<ImageSource>(Image.SourceProperty, "icons8walking.gif", "icons8runningskintype296.png");
+            image1.HeightRequest = 48.0;
+            // This only has an effect when the chosen source is animated, as the light-theme
+            // gif is.
+            image1.IsAnimationPlaying = true;
+            stackLayout1.Children.Add(image1);
+
+            var image2 = new Image
+            {
+                Source = "icons8yogaskintype396.png",
+                HeightRequest = 48.0
+            };
+            stackLayout1.Children.Add(image2);
+
+            stackLayout.Children.Add(stackLayout1);
+
+            var button = new Button
+            {
+                BackgroundColor = new Color(0.0, 0.7058823704719543, 1.0, 1.0),
+                HeightRequest = 34.0,
+                TextColor = Color.White,
+                FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Button)),
+                FontAttributes = FontAttributes.Bold,
+                HorizontalOptions = LayoutOptions.Center,
+                Margin = new Thickness(0.0, 6.0, 0.0, 3.0),
+                Padding = new Thickness(18.0, 0.0, 18.0, 0.0),
+                Text = "Create My First Habit"
+            };
+            // The command lives on the page's view model, so the binding goes through
+            // BindingContext of the page rather than the card's own context.
+            button.SetBinding(Button.CommandProperty, new Binding("BindingContext.OnHabitsCommand", source: HabitTodosListPage));
+            stackLayout.Children.Add(button);
+
+            frame.Content = stackLayout;
+            stackLayout2.Children.Add(frame);
+            return stackLayout2;
         }
 	}
 }

@@ -50,11 +50,9 @@ namespace SevenDays.Views
             };
 
             var tapGesture = new TapGestureRecognizer { NumberOfTapsRequired = 1 };
-            // Binds through the element named HabitTodosListPage, so the tap runs that element's
-            // BindingContext.LoadItemsCommand; if the name is not found, the binding source is
-            // null.
+            // Binds through the page, so the tap runs the page's BindingContext.LoadItemsCommand.
             tapGesture.SetBinding(TapGestureRecognizer.CommandProperty,
-                new Binding("BindingContext.LoadItemsCommand", source: this.FindByName<object>("HabitTodosListPage")));
+                new Binding("BindingContext.LoadItemsCommand", source: HabitTodosListPage));
             refreshLabel.GestureRecognizers.Add(tapGesture);
             layout.Children.Add(refreshLabel);
 

@@ -8,6 +8,30 @@ namespace SevenDays.Views
 {
     public partial class WeekUpdatePage : ContentPage
     {
+        private StackLayout StackLayoutIncrement;
+        private StackLayout StackLayoutMetricTracking;
+        private Label LabelCurrent;
+        private Label LabelGoal;
+        private SfCircularProgressBar SFCircProgressCompleted;
+        private Button ButtonSubtractIncrement;
+        private Button ButtonSubtract;
+        private Button ButtonAdd;
+        private Button ButtonAddIncrement;
+        private Button ButtonDone;
+        private Button ButtonHoliday;
+        private Button ButtonFailed;
+        private Button ButtonReset;
+        private Button ButtonMoveDay1;
+        private Button ButtonMoveDay2;
+        private Button ButtonMoveDay3;
+        private Button ButtonMoveDay4;
+        private Button ButtonMoveDay5;
+        private Button ButtonMoveDay6;
+        private Button ButtonMoveDay7;
+        private CustomEntryNoBorder EntryMetric;
+        private ImageButton ButtonMetricCharts;
+        private ChartView ChartViewProgress;
+
         /// <summary>
         /// Builds the page in code, registering each named element in the page's name scope.
         /// </summary>
