@@ -124,7 +124,7 @@ namespace SevenDays.Tests
         public static void CreateAccount(string firstName, string email, string password)
         {
             Click(Visible(), "ButtonCreate");
-            Tap(Visible(), "ImageButtonUnitedKingdom");
+            Tap(Visible(), "ImageButtonAustralia");
             Page details = Visible();
             Find<Entry>(details, "EntryFirstName").Text = firstName;
             Find<Entry>(details, "EntryLastName").Text = "Tester";
