@@ -75,7 +75,7 @@ namespace SevenDays.Tests
                     try { using (new TcpClient("127.0.0.1", port)) return true; }
                     catch { return false; }
                 }, 20000);
-                BlobConnection = "DefaultEndpointsProtocol=http;AccountName=devstoreaccount1;AccountKey=Eby8vdM02xNOcqFLqUwJPLlmEtlCDXJ1OUzFT50uSRZ6IFsuFq2UVErCz4I6tq/K1SZFPTOtr/KBHBeksoGMGw==;BlobEndpoint=http://127.0.0.1:" + port + "/devstoreaccount1;";
+                BlobConnection = "DefaultEndpointsProtocol=http;AccountName=devstoreaccount1;AccountKey=Eby8vdM02xNOcqFlqUwJPLlmEtlCDXJ1OUzFT50uSRZ6IFsuFq2UVErCz4I6tq/K1SZFPTOtr/KBHBeksoGMGw==;BlobEndpoint=http://127.0.0.1:" + port + "/devstoreaccount1;";
             }
             AppConstants.AzureConnectionStringBlobBackups = BlobConnection;
             AppConstants.AzureConnectionStringBlobImages = BlobConnection;

@@ -215,8 +215,9 @@ namespace SevenDays.ViewModels
             try
             {
                 // This guard drops overlapping loads, so week taps made during a load are ignored
-                // rather than queued.
-                if (IsBusy == true || IsRefreshing == true) return;
+                // rather than queued. IsRefreshing is not a guard: a pull sets it before the
+                // refresh command runs.
+                if (IsBusy == true) return;
                 IsBusy = true;
                 IsRefreshing = true;
 
