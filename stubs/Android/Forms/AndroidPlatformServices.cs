@@ -119,9 +119,13 @@ namespace Xamarin.Forms.Platform.Android
             }
         }
 
+        /// <summary>
+        /// The app's own store (Forms keeps its web image cache there): the cache folder of the
+        /// data folder.
+        /// </summary>
         public IIsolatedStorageFile GetUserStoreForApplication()
         {
-            throw new NotSupportedException("Isolated storage is not available on the stand-in platform.");
+            return new CacheStore();
         }
 
         public void OpenUriAction(Uri uri)
@@ -166,6 +170,54 @@ namespace Xamarin.Forms.Platform.Android
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint)
         {
             return new SizeRequest();
+        }
+
+        /// <summary>
+        /// Paths are taken under the cache folder of the data folder (SEVENDAYS_DATA_DIR, else
+        /// ".data"), looked up on each call, as the data folder changes between installs.
+        /// </summary>
+        private class CacheStore : IIsolatedStorageFile
+        {
+            private static string Full(string path)
+            {
+                string folder = Environment.GetEnvironmentVariable("SEVENDAYS_DATA_DIR");
+                if (string.IsNullOrEmpty(folder))
+                {
+                    folder = Path.Combine(Directory.GetCurrentDirectory(), ".data");
+                }
+                return Path.Combine(folder, "cache", path);
+            }
+
+            public Task CreateDirectoryAsync(string path)
+            {
+                Directory.CreateDirectory(Full(path));
+                return Task.CompletedTask;
+            }
+
+            public Task<bool> GetDirectoryExistsAsync(string path)
+            {
+                return Task.FromResult(Directory.Exists(Full(path)));
+            }
+
+            public Task<bool> GetFileExistsAsync(string path)
+            {
+                return Task.FromResult(File.Exists(Full(path)));
+            }
+
+            public Task<DateTimeOffset> GetLastWriteTimeAsync(string path)
+            {
+                return Task.FromResult(new DateTimeOffset(File.GetLastWriteTime(Full(path))));
+            }
+
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access)
+            {
+                return OpenFileAsync(path, mode, access, FileShare.Read);
+            }
+
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share)
+            {
+                return Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
+            }
         }
     }
 
