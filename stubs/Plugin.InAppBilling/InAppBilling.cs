@@ -88,6 +88,16 @@ namespace Plugin.InAppBilling
             }
         }
 
+        // Test-only: a store account with no purchases, as before any test set one.
+        public void Reset()
+        {
+            lock (purchases)
+            {
+                purchases.Clear();
+                allowNextPurchase = false;
+            }
+        }
+
         public Task<bool> ConnectAsync(bool enablePendingPurchases = true)
         {
             return Task.FromResult(true);
