@@ -26,6 +26,11 @@ namespace ApiServer
             Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping
         };
 
+        /// <summary>
+        /// The data of the server started last, for tests that check what reached the server (read inside its Lock).
+        /// </summary>
+        public static Store LastStore { get; private set; }
+
         public static int Main(string[] args)
         {
             string urls = null;
@@ -94,6 +99,7 @@ namespace ApiServer
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
             WebApplication app = builder.Build();
             Store store = new Store(dataDir, JsonOptions);
+            LastStore = store;
             new Api(store, LoadCatalogue()).Map(app.MapGroup("/api"));
             return app;
         }
