@@ -1,5 +1,6 @@
 // Stands in for Xamarin.Forms.Platform.Android.FormsAppCompatActivity: shows the Forms application without drawing it.
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using Android.App;
 
@@ -23,7 +24,8 @@ namespace Xamarin.Forms.Platform.Android
             Xamarin.Forms.Application.SetCurrentApplication(application);
 
             application.DescendantAdded += (sender, e) => Show(e.Element);
-            application.ModalPushed += (sender, e) => Show(e.Modal);
+            application.ModalPushed += (sender, e) => OnModalPushed(e.Modal);
+            application.ModalPopped += (sender, e) => OnModalPopped();
             application.PropertyChanging += OnApplicationPropertyChanging;
             application.PropertyChanged += OnApplicationPropertyChanged;
 
@@ -52,6 +54,23 @@ namespace Xamarin.Forms.Platform.Android
             {
                 application.SendResume();
             }
+        }
+
+        /// <summary>
+        /// A modal page covers the page in front, which disappears until the modal page closes
+        /// and it appears again.
+        /// </summary>
+        private void OnModalPushed(Page modal)
+        {
+            IReadOnlyList<Page> modals = application.MainPage.Navigation.ModalStack;
+            (modals.Count > 1 ? modals[modals.Count - 2] : application.MainPage).SendDisappearing();
+            Show(modal);
+        }
+
+        private void OnModalPopped()
+        {
+            IReadOnlyList<Page> modals = application.MainPage.Navigation.ModalStack;
+            (modals.Count > 0 ? modals[modals.Count - 1] : application.MainPage).SendAppearing();
         }
 
         private void OnApplicationPropertyChanging(object sender, PropertyChangingEventArgs e)

@@ -34,6 +34,19 @@ namespace Syncfusion.SfImageEditor.XForms
         public ObservableCollection<ToolbarItem> ToolbarItems { get; } = new ObservableCollection<ToolbarItem>();
 
         public event EventHandler<ToolbarItemSelectedEventArgs> ToolbarItemSelected;
+
+        /// <summary>
+        /// Stands in for the user's tap on a toolbar item: raises ToolbarItemSelected for an item
+        /// that the toolbar shows now.
+        /// </summary>
+        public void TapItem(ToolbarItem item)
+        {
+            if (!ToolbarItems.Contains(item))
+            {
+                throw new InvalidOperationException("The toolbar does not show this item.");
+            }
+            ToolbarItemSelected?.Invoke(this, new ToolbarItemSelectedEventArgs { ToolbarItem = item });
+        }
     }
 
     public class SfImageEditor : View
