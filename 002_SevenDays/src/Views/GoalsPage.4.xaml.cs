@@ -1,4 +1,3 @@
-using Syncfusion.SfChat.XForms;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,9 +1,7 @@
 using System;
-using Syncfusion.SfChat.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using SevenDays.Helpers;
-using Syncfusion.SfProgressBar.XForms;
 using SevenDays.Services;
 using Acr.UserDialogs;
 

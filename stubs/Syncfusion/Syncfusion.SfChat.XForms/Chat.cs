@@ -23,11 +23,3 @@ namespace Syncfusion.XForms.Chat
         public TextMessage Message { get; set; }
     }
 }
-
-namespace Syncfusion.SfChat.XForms
-{
-    // Declares the namespace that the app names in a using line.
-    internal static class NamespaceMarker
-    {
-    }
-}

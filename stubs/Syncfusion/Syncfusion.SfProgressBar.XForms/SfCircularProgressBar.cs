@@ -71,11 +71,3 @@ namespace Syncfusion.XForms.ProgressBar
         }
     }
 }
-
-namespace Syncfusion.SfProgressBar.XForms
-{
-    // Declares the namespace that the app names in a using line.
-    internal static class NamespaceMarker
-    {
-    }
-}
