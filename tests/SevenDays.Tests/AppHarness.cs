@@ -34,6 +34,7 @@ namespace SevenDays.Tests
 
         static AppHarness()
         {
+            DiagnosticListener.AllListeners.Subscribe(new HttpCalls());
             int port = FreePort();
             api = ApiServer.ApiServerHost.Start(port, null);
             ApiUrl = "http://127.0.0.1:" + port + "/api/";
@@ -268,11 +269,52 @@ namespace SevenDays.Tests
         }
 
         /// <summary>
-        /// Lets the app's async work finish: waits until the screen stays the same.
+        /// Lets the app's async work finish: waits until no HTTP call of the app is in flight, no
+        /// work is queued, and the screen has stayed the same for 400 ms.
         /// </summary>
-        public static void Settle(int maxMilliseconds = 3000)
+        public static void Settle(int maxMilliseconds = 5000)
         {
-            Launcher.WaitForIdle(maxMilliseconds);
+            Stopwatch watch = Stopwatch.StartNew();
+            string last = Launcher.Describe();
+            int stable = 0;
+            while (watch.ElapsedMilliseconds < maxMilliseconds && stable < 4)
+            {
+                Thread.Sleep(100);
+                string now = Launcher.Describe();
+                stable = now == last && Volatile.Read(ref inFlight) == 0 && ThreadPool.PendingWorkItemCount == 0 ? stable + 1 : 0;
+                last = now;
+            }
+        }
+
+        static int inFlight;
+
+        /// <summary>
+        /// Counts the HTTP requests in flight through the runtime's HttpClient diagnostics.
+        /// </summary>
+        class HttpCalls : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+        {
+            public void OnNext(DiagnosticListener listener)
+            {
+                if (listener.Name == "HttpHandlerDiagnosticListener")
+                {
+                    listener.Subscribe(this);
+                }
+            }
+
+            public void OnNext(KeyValuePair<string, object> e)
+            {
+                if (e.Key == "System.Net.Http.HttpRequestOut.Start")
+                {
+                    Interlocked.Increment(ref inFlight);
+                }
+                else if (e.Key == "System.Net.Http.HttpRequestOut.Stop")
+                {
+                    Interlocked.Decrement(ref inFlight);
+                }
+            }
+
+            public void OnCompleted() { }
+            public void OnError(Exception error) { }
         }
 
         public static void Until(Func<bool> condition, int maxMilliseconds = 10000)
