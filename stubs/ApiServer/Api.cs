@@ -1,4 +1,4 @@
-// Stand-in for the app's remote API endpoints: the routes APIHelper calls, working on the data in Store.
+// Part of the replacement for the app's remote API: the endpoints, the routes APIHelper calls, working on the data in Store.
 using System;
 using System.Collections.Generic;
 using System.Linq;

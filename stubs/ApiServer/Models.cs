@@ -1,4 +1,4 @@
-// Stand-in for the records the app's remote API sends and receives (same names as the app's models in 002_SevenDays/src/Models).
+// Part of the replacement for the app's remote API: the records it sends and receives (same names as the app's models in 002_SevenDays/src/Models).
 using System;
 using System.Collections.Generic;
 

@@ -1,4 +1,4 @@
-// Stand-in for the app's remote API database: the records it keeps, in memory, optionally saved to a JSON file.
+// Part of the replacement for the app's remote API: its database, the records it keeps, in memory, optionally saved to a JSON file.
 using System;
 using System.Collections.Generic;
 using System.IO;
