@@ -16,5 +16,6 @@ trap 'kill $API_PID $BLOB_PID 2>/dev/null || true' EXIT
 export SEVENDAYS_API_URL="http://127.0.0.1:$API_PORT/api/"
 BLOB="DefaultEndpointsProtocol=http;AccountName=devstoreaccount1;AccountKey=Eby8vdM02xNOcqFlqUwJPLlmEtlCDXJ1OUzFT50uSRZ6IFsuFq2UVErCz4I6tq/K1SZFPTOtr/KBHBeksoGMGw==;BlobEndpoint=http://127.0.0.1:$BLOB_PORT/devstoreaccount1;"
 export SEVENDAYS_BLOB_BACKUPS="$BLOB" SEVENDAYS_BLOB_IMAGES="$BLOB"
-for i in $(seq 1 50); do curl -s -o /dev/null "http://127.0.0.1:$API_PORT/" && break; sleep 0.2; done
+export SEVENDAYS_PICTURE_URL="http://127.0.0.1:$BLOB_PORT/devstoreaccount1/images/"
+for i in $(seq 1 50); do curl -s -o /dev/null "http://127.0.0.1:$API_PORT/" && curl -s -o /dev/null "http://127.0.0.1:$BLOB_PORT/" && break; sleep 0.2; done
 dotnet run --no-build --project stubs/Launcher -- "$@"

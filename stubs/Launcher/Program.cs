@@ -1,6 +1,8 @@
 // Stands in for the phone's home screen: starts the app's main activity with extras (key=value) and prints the page and dialogs it shows.
 using System;
 using Android.App;
+using Microsoft.Azure.Storage;
+using Microsoft.Azure.Storage.Blob;
 using SevenDays;
 using SevenDays.Helpers;
 
@@ -17,8 +19,10 @@ namespace SevenDays.Launcher
         }
 
         /// <summary>
-        /// Points the app at the servers named by SEVENDAYS_API_URL, SEVENDAYS_BLOB_BACKUPS and
-        /// SEVENDAYS_BLOB_IMAGES; each only when set.
+        /// Points the app at the servers named by SEVENDAYS_API_URL, SEVENDAYS_BLOB_BACKUPS,
+        /// SEVENDAYS_BLOB_IMAGES and SEVENDAYS_PICTURE_URL; each only when set. The storage that a
+        /// blob setting names gets its container as the storage account has it: `backups` private,
+        /// `images` with public blob reads.
         /// </summary>
         public static void ApplySettings()
         {
@@ -31,12 +35,24 @@ namespace SevenDays.Launcher
             if (!string.IsNullOrEmpty(backups))
             {
                 AppConstants.AzureConnectionStringBlobBackups = backups;
+                CreateContainer(backups, "backups", BlobContainerPublicAccessType.Off);
             }
             string images = Environment.GetEnvironmentVariable("SEVENDAYS_BLOB_IMAGES");
             if (!string.IsNullOrEmpty(images))
             {
                 AppConstants.AzureConnectionStringBlobImages = images;
+                CreateContainer(images, "images", BlobContainerPublicAccessType.Blob);
             }
+            string pictureUrl = Environment.GetEnvironmentVariable("SEVENDAYS_PICTURE_URL");
+            if (!string.IsNullOrEmpty(pictureUrl))
+            {
+                AppConstants.UserPictureUrl = pictureUrl.EndsWith("/") ? pictureUrl : pictureUrl + "/";
+            }
+        }
+
+        private static void CreateContainer(string connection, string name, BlobContainerPublicAccessType access)
+        {
+            CloudStorageAccount.Parse(connection).CreateCloudBlobClient().GetContainerReference(name).CreateIfNotExists(access);
         }
     }
 }

@@ -18,6 +18,8 @@ using Xunit;
 
 namespace SevenDays.Tests
 {
+    using Launcher = Android.App.Launcher;
+
     /// <summary>
     /// Starts the app as the launcher does, on a new data folder, against the replacement API
     /// server and Azurite on 127.0.0.1 (each started once per test run, on free ports), and
@@ -77,9 +79,11 @@ namespace SevenDays.Tests
                     catch { return false; }
                 }, 20000);
                 BlobConnection = "DefaultEndpointsProtocol=http;AccountName=devstoreaccount1;AccountKey=Eby8vdM02xNOcqFlqUwJPLlmEtlCDXJ1OUzFT50uSRZ6IFsuFq2UVErCz4I6tq/K1SZFPTOtr/KBHBeksoGMGw==;BlobEndpoint=http://127.0.0.1:" + port + "/devstoreaccount1;";
+                Environment.SetEnvironmentVariable("SEVENDAYS_BLOB_BACKUPS", BlobConnection);
+                Environment.SetEnvironmentVariable("SEVENDAYS_BLOB_IMAGES", BlobConnection);
+                Environment.SetEnvironmentVariable("SEVENDAYS_PICTURE_URL", "http://127.0.0.1:" + port + "/devstoreaccount1/images/");
             }
-            AppConstants.AzureConnectionStringBlobBackups = BlobConnection;
-            AppConstants.AzureConnectionStringBlobImages = BlobConnection;
+            SevenDays.Launcher.Program.ApplySettings();
         }
 
         /// <summary>

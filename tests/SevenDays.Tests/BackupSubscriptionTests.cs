@@ -20,10 +20,12 @@ using static SevenDays.Tests.AppHarness;
 
 namespace SevenDays.Tests
 {
+    using Launcher = Android.App.Launcher;
+
     public class BackupSubscriptionTests
     {
         [Fact]
-        public void BackupNowAddsADatedRowWithItsBlobAndServerRecord()
+        public void BackupNowAddsADatedRowWithItsBlobAndServerRecordAndAPullReloads()
         {
             StartAsNewUser();
             BackupRestoreViewModel backups = OpenBackups();
@@ -35,6 +37,18 @@ namespace SevenDays.Tests
             Assert.Equal(row.BackedUp.ToString(LanguageHelper.DateTimeFormat()), row.BackedUpLabel);
             Assert.Contains("\"UserID\":" + User.UserID, Container().GetBlockBlobReference(row.BlobName).DownloadText());
             Assert.Equal(row.BlobName, Server("users/backups")[0].GetProperty("BlobName").GetString());
+
+            // A pull reloads the list from the server, where the backup is now gone.
+            ApiServer.Store store = ApiServer.ApiServerHost.LastStore;
+            lock (store.Lock)
+            {
+                store.Data.Backups.RemoveAll(n => n.UserID == User.UserID);
+            }
+            RefreshView refresh = All(Visible()).OfType<RefreshView>().Single();
+            refresh.IsRefreshing = true;
+            Settle();
+            Assert.False(refresh.IsRefreshing);
+            Assert.Empty(backups.Restores);
         }
 
         [Fact]
@@ -234,12 +248,11 @@ namespace SevenDays.Tests
         }
 
         /// <summary>
-        /// More → "Backup &amp; Restore", on Azurite's `backups` container, which the storage account's owner creates.
+        /// More → "Backup &amp; Restore", on Azurite's `backups` container.
         /// </summary>
         static BackupRestoreViewModel OpenBackups()
         {
             UseBlobStorage();
-            Container().CreateIfNotExists();
             OpenTab("More");
             Tap(Text<Label>(Visible(), "Backup & Restore"));
             return Assert.IsType<BackupRestoreViewModel>(Assert.IsType<BackupRestorePage>(Visible()).BindingContext);

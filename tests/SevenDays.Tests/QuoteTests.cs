@@ -16,6 +16,8 @@ using static SevenDays.Tests.UiFind;
 
 namespace SevenDays.Tests
 {
+    using Launcher = Android.App.Launcher;
+
     public class QuoteTests
     {
         [Fact]
@@ -105,15 +107,18 @@ namespace SevenDays.Tests
         }
 
         [Fact]
-        public void AQuoteNotificationOrQuoteidStartOpensThatQuoteOverTheShell()
+        public void EachQuoteNotificationOrAQuoteidStartOpensItsQuoteOverTheShell()
         {
             StartAsNewUser();
             Restart("quoteid=3");
             AssertShowsQuote(3);
 
-            NotificationHub.Deliver(new Dictionary<string, string> { { "message", "Your quote of the day" }, { "quoteid", "4" } });
-            Notification notification = Assert.Single(Launcher.Notifications.Active.Values);
-            Launcher.Tap(notification);
+            foreach (int quoteID in new[] { 4, 5 })
+            {
+                NotificationHub.Deliver(new Dictionary<string, string> { { "message", "Quote " + quoteID }, { "quoteid", quoteID.ToString() } });
+            }
+            Assert.Equal(2, Launcher.Notifications.Active.Count);
+            Launcher.Tap(Launcher.Notifications.Active.Values.Single(n => n.Text == "Quote 4"));
             Settle();
             AssertShowsQuote(4);
             Assert.Empty(Launcher.Notifications.Active);

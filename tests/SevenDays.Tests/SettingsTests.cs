@@ -4,8 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text.Json;
-using Microsoft.Azure.Storage;
-using Microsoft.Azure.Storage.Blob;
 using SevenDays.Models;
 using SevenDays.Views;
 using SkiaSharp;
@@ -103,13 +101,13 @@ namespace SevenDays.Tests
             string blobName = User.ProfileImage;
             Assert.StartsWith(User.UserID + "-", blobName);
             Assert.Equal(blobName, ServerUser().GetProperty("ProfileImage").GetString());
-            CloudBlockBlob blob = CloudStorageAccount.Parse(BlobConnection).CreateCloudBlobClient().GetContainerReference("images").GetBlockBlobReference(blobName);
-            using (MemoryStream stored = new MemoryStream())
+            Uri shown = ((UriImageSource)Find<Image>(Visible(), "ImageProfile").Source).Uri;
+            using (HttpClient client = new HttpClient())
+            using (SKCodec image = SKCodec.Create(new MemoryStream(client.GetByteArrayAsync(shown).Result)))
             {
-                blob.DownloadToStream(stored);
-                SKBitmap image = SKBitmap.Decode(stored.ToArray());
-                Assert.Equal(200, image.Width);
-                Assert.Equal(200, image.Height);
+                Assert.EndsWith("/images/" + blobName, shown.AbsoluteUri);
+                Assert.Equal(SKEncodedImageFormat.Jpeg, image.EncodedFormat);
+                Assert.Equal(new SKSizeI(200, 200), image.Info.Size);
             }
         }
 
@@ -210,15 +208,30 @@ namespace SevenDays.Tests
         }
 
         [Fact]
-        public void TermsShowBothDocuments()
+        public void TermsShowBothDocumentsFromTheAccountDetailsAndFromMore()
         {
+            Start();
+            Click(Visible(), "ButtonCreate");
+            Tap(Visible(), "ImageButtonAustralia");
+            Tap(TextElement<Label>(Visible(), "7 Days Privacy Policy and Terms and Conditions."));
+            AssertShowsBothDocuments();
+
             StartAsNewUser();
             MoreRow("Terms & Privacy");
-            Page web = Assert.IsType<WebPage>(Visible());
+            AssertShowsBothDocuments();
+        }
 
+        static void AssertShowsBothDocuments()
+        {
+            Page web = Assert.IsType<WebPage>(Visible());
             string html = ((HtmlWebViewSource)Find<WebView>(web, "WebViewPage").Source).Html;
-            Assert.Contains(Get("documents/html?docid=1").GetProperty("Document").GetString(), html);
-            Assert.Contains(Get("documents/html?docid=2").GetProperty("Document").GetString(), html);
+            using (HttpClient client = new HttpClient())
+            {
+                foreach (string docID in new[] { "1", "2" })
+                {
+                    Assert.Contains(JsonDocument.Parse(client.GetStringAsync(ApiUrl + "documents/html?docid=" + docID).Result).RootElement.GetProperty("Document").GetString(), html);
+                }
+            }
         }
 
         static void AddHabit()
