@@ -84,9 +84,14 @@ namespace SevenDays.Tests
 
             list.ItemTapped.Execute(list.Habits.Single(h => h.Name == "Run"));
             Settle();
-            Find<Entry>(Visible(), "EntryName").Text = "Walk";
+            HabitPage page = Assert.IsType<HabitPage>(Visible());
+            Tap(page, "LabelReminders");
+            Find<Switch>(Visible(), "SwitchMonday").IsToggled = true;
             Click(Visible(), "ButtonSave");
+            Find<Entry>(page, "EntryName").Text = "Walk";
+            Click(page, "ButtonSave");
             Assert.Equal(new[] { "Hobbies", "Walk" }, Rows(list));
+            Assert.Equal("Walk", Assert.Single(ServerReminders(HabitIDOf(page))).HabitName);
 
             list.ItemTapped.Execute(list.Habits.Single(h => h.Name == "Walk"));
             Settle();
@@ -118,6 +123,15 @@ namespace SevenDays.Tests
             Tap(page, "LabelReminders");
             var reminders = (HabitRemindersViewModel)Visible().BindingContext;
             Assert.Equal("Mon, Fri", Assert.Single(reminders.Reminders).Days);
+            Click(Visible(), "ButtonNewReminder");
+            reminder = Assert.IsType<HabitReminderPage>(Visible());
+            Find<Switch>(reminder, "SwitchSunday").IsToggled = true;
+            Click(reminder, "ButtonSave");
+            Assert.Equal(new[] { "Mon, Fri", "Sun" }, reminders.Reminders.Select(r => r.Days));
+            Assert.Equal(2, ServerReminders(habitID).Count);
+            reminders.ItemTapped.Execute(reminders.Reminders[1]);
+            Settle();
+            Click(Visible(), "ButtonDeleteReminder");
             reminders.ItemTapped.Execute(reminders.Reminders[0]);
             Settle();
             Click(Visible(), "ButtonDeleteReminder");

@@ -58,13 +58,17 @@ namespace Xamarin.Forms.Platform.Android
 
         /// <summary>
         /// A modal page covers the page in front, which disappears until the modal page closes
-        /// and it appears again.
+        /// and it appears again. The modal page appears; under the Shell the Shell makes it appear.
         /// </summary>
         private void OnModalPushed(Page modal)
         {
             IReadOnlyList<Page> modals = application.MainPage.Navigation.ModalStack;
             (modals.Count > 1 ? modals[modals.Count - 2] : application.MainPage).SendDisappearing();
             Show(modal);
+            if (!(application.MainPage is Shell))
+            {
+                modal.SendAppearing();
+            }
         }
 
         private void OnModalPopped()
@@ -142,12 +146,26 @@ namespace Xamarin.Forms.Platform.Android
             }
         }
 
+        /// <summary>
+        /// Marks a page as shown. A list's header and footer views become its children, as the
+        /// Android platform makes them, so they bind to the list's data.
+        /// </summary>
         private static void Enable(Element element)
         {
             Page page = element as Page;
             if (page != null && !page.IsPlatformEnabled)
             {
                 page.IsPlatformEnabled = true;
+            }
+            if (element is StructuredItemsView list)
+            {
+                foreach (object part in new[] { list.Header, list.Footer })
+                {
+                    if (part is View view && view.Parent == null)
+                    {
+                        list.AddLogicalChild(view);
+                    }
+                }
             }
         }
     }
