@@ -114,14 +114,32 @@ namespace Android.App
             Intent = intent;
         }
 
+        private static readonly Dictionary<(int, Type), PendingIntent> issued = new Dictionary<(int, Type), PendingIntent>();
+
         /// <summary>
         /// The intent that is started when the pending intent is sent.
         /// </summary>
-        public Intent Intent { get; }
+        public Intent Intent { get; private set; }
 
+        /// <summary>
+        /// As on Android, the same request code and activity give back the same pending intent;
+        /// UpdateCurrent gives it the new intent's extras.
+        /// </summary>
         public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
         {
-            return new PendingIntent(intent);
+            lock (issued)
+            {
+                PendingIntent pending;
+                if (!issued.TryGetValue((requestCode, intent.ActivityType), out pending))
+                {
+                    pending = issued[(requestCode, intent.ActivityType)] = new PendingIntent(intent);
+                }
+                else if ((flags & PendingIntentFlags.UpdateCurrent) != 0)
+                {
+                    pending.Intent = intent;
+                }
+                return pending;
+            }
         }
     }
 

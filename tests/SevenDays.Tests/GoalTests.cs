@@ -143,7 +143,7 @@ namespace SevenDays.Tests
         }
 
         [Fact]
-        public void SavingWithAnEmptyNameShowsThePagesAlert()
+        public void SavingWithAnEmptyNameShowsThePagesAlertAndAddNewCategoryIsTheGoalsCategory()
         {
             GoalsPage list = NewUserOnGoals();
             Press(list, Model(list).OnNewGoalCommand);
@@ -155,6 +155,12 @@ namespace SevenDays.Tests
             Assert.Equal(("New Goal", "Please enter a name for your goal."), (LastDialog.Title, LastDialog.Message));
             Assert.Same(page, Visible());
             Assert.False(Assert.Single(App.Database.GoalList()).Complete);
+
+            PickCategory(page, "-- Add New Category --");
+            Settle();
+            Find<Entry>(Visible(), "EntryGroupName").Text = "Chess";
+            Click(Visible(), "ButtonSave");
+            Assert.Equal("Chess", ((GroupModel)Find<Picker>(page, "PickerGroups").SelectedItem).Name);
             Click(page, "ButtonCircleClose");
             Assert.Empty(App.Database.GoalList());
         }

@@ -202,6 +202,7 @@ namespace SevenDays.Helpers
 		//[----- Habit  -----]
 		public static async Task<HabitReminderModel> HabitReminderUpsert(HabitReminderModel habitReminder, HabitModel habit)
 		{
+			habitReminder.HabitName = habit.Name;
 			habitReminder.EndDate = habit.EndDate;
 			APIResponseModel response = await APIEndPointHelper.APICall("habit/reminderupsert", habitReminder, "POST", true);
 			if (response.Success)

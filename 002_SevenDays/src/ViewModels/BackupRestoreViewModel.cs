@@ -71,9 +71,8 @@ namespace SevenDays.ViewModels
         {
             try
             {
+                // IsRefreshing is not a guard: a pull sets it before the refresh command runs.
                 if (IsBusy)
-                    return;
-                if (IsRefreshing)
                     return;
 
                 IsBusy = true;

@@ -434,6 +434,25 @@ namespace SevenDays.Views
             }
         }
 
+        void PickerGroups_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            try
+            {
+                // The sentinel GroupID -100 is the "add new" entry. The picker snaps back to the
+                // first item and the goal is saved before GroupsPage opens for it.
+                if ((PickerGroups.SelectedItem as GroupModel)?.GroupID == -100)
+                {
+                    PickerGroups.SelectedIndex = 0;
+                    SaveGoalLocal();
+                    Shell.Current.Navigation.PushModalAsync(new GroupsPage(0, GoalID));
+                }
+            }
+            catch (Exception ex)
+            {
+                DisplayAlert("7 Days", ErrorHelper.LogError(ex), "Close");
+            }
+        }
+
         void PickerDate_SelectedIndexChanged(object sender, EventArgs e)
         {
             // Ignores changes while LoadGoal is filling the pickers. Without this check, loading

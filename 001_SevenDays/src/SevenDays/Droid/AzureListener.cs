@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Threading;
 using Android.App;
 using Android.Content;
 using WindowsAzure.Messaging.NotificationHubs;
@@ -12,6 +14,10 @@ namespace SevenDays.Droid
     /// </summary>
     public class AzureListener : INotificationListener
     {
+        // Each push gets its own notification id and pending-intent request code, so pushes stay
+        // side by side in the tray and each tap opens its own extras.
+        private static int lastNotificationID = Environment.TickCount;
+
         public void OnPushNotificationReceived(Context context, INotificationMessage message)
         {
             IDictionary<string, string> data = message.Data ?? new Dictionary<string, string>();
@@ -21,12 +27,13 @@ namespace SevenDays.Droid
                 text = message.Body;
             }
 
+            int notificationID = Interlocked.Increment(ref lastNotificationID);
             var intent = new Intent(context, typeof(MainActivity));
             foreach (string key in data.Keys)
             {
                 intent.PutExtra(key, data[key]);
             }
-            var pendingIntent = PendingIntent.GetActivity(context, 0, intent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
+            var pendingIntent = PendingIntent.GetActivity(context, notificationID, intent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
 
             var notification = new Notification.Builder(context, AppConstants.NotificationChannelName)
                 .SetContentTitle(message.Title ?? "7 Days")
@@ -36,7 +43,7 @@ namespace SevenDays.Droid
                 .Build();
 
             var notificationManager = (NotificationManager)context.GetSystemService(Context.NotificationService);
-            notificationManager.Notify(AppConstants.NotificationChannelID, notification);
+            notificationManager.Notify(notificationID, notification);
         }
     }
 }
