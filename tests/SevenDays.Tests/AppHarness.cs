@@ -47,7 +47,8 @@ namespace SevenDays.Tests
         }
 
         /// <summary>
-        /// Starts Azurite (blob service only) once, for the jobs that use blob storage.
+        /// Starts Azurite (blob service only) once, for the jobs that use blob storage, and points
+        /// the app at it through the launcher's settings.
         /// </summary>
         public static void UseBlobStorage()
         {
@@ -82,8 +83,8 @@ namespace SevenDays.Tests
                 Environment.SetEnvironmentVariable("SEVENDAYS_BLOB_BACKUPS", BlobConnection);
                 Environment.SetEnvironmentVariable("SEVENDAYS_BLOB_IMAGES", BlobConnection);
                 Environment.SetEnvironmentVariable("SEVENDAYS_PICTURE_URL", "http://127.0.0.1:" + port + "/devstoreaccount1/images/");
+                SevenDays.Launcher.Program.ApplySettings();
             }
-            SevenDays.Launcher.Program.ApplySettings();
         }
 
         /// <summary>

@@ -225,13 +225,8 @@ namespace SevenDays.Tests
         {
             Page web = Assert.IsType<WebPage>(Visible());
             string html = ((HtmlWebViewSource)Find<WebView>(web, "WebViewPage").Source).Html;
-            using (HttpClient client = new HttpClient())
-            {
-                foreach (string docID in new[] { "1", "2" })
-                {
-                    Assert.Contains(JsonDocument.Parse(client.GetStringAsync(ApiUrl + "documents/html?docid=" + docID).Result).RootElement.GetProperty("Document").GetString(), html);
-                }
-            }
+            Assert.Contains(Get("documents/html?docid=1").GetProperty("Document").GetString(), html);
+            Assert.Contains(Get("documents/html?docid=2").GetProperty("Document").GetString(), html);
         }
 
         static void AddHabit()
@@ -280,8 +275,9 @@ namespace SevenDays.Tests
 
         public static JsonElement Get(string call, string method = "GET")
         {
+            // Before an account exists, the call goes without credentials.
             UserModel user = App.Database.UserGet();
-            string url = ApiUrl + call + (call.Contains("?") ? "&" : "?") + "userid=" + user.UserID + "&token=" + user.Token;
+            string url = ApiUrl + call + (user == null ? "" : (call.Contains("?") ? "&" : "?") + "userid=" + user.UserID + "&token=" + user.Token);
             using (HttpClient client = new HttpClient())
             {
                 HttpResponseMessage response = client.Send(new HttpRequestMessage(new HttpMethod(method), url));

@@ -20,9 +20,6 @@ namespace SevenDays.Helpers
             var blobClient = storage.CreateCloudBlobClient();
             var blobContainer = blobClient.GetContainerReference(container);
 
-            // Images are read anonymously by URL, so new containers allow public blob reads.
-            await blobContainer.CreateIfNotExistsAsync(BlobContainerPublicAccessType.Blob, null, null);
-
             // Save File
             string unqBlobName = userID + nameSplit + Guid.NewGuid().ToString();
             unqBlobName += ".jpg";
