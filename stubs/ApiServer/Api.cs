@@ -42,10 +42,11 @@ namespace ApiServer
                     return Json(u);
                 }
             });
-            api.MapGet("users/login", (HttpRequest req) =>
+            api.MapPost("users/login", async (HttpRequest req) =>
             {
-                string email = Q(req, "email").Trim();
-                string password = Q(req, "password");
+                (_, UserModel body) = await ReadBody<UserModel>(req);
+                string email = (body?.Email ?? "").Trim();
+                string password = body?.Password;
                 lock (store.Lock)
                 {
                     UserModel u = D.Users.FirstOrDefault(n => SameEmail(n.Email, email));

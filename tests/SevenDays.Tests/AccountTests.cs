@@ -38,6 +38,8 @@ namespace SevenDays.Tests
 
             Until(() => Application.Current.MainPage is AppShell);
             Assert.Equal((userID, "Ann", email), (User.UserID, User.FirstName, User.Email));
+            // The password travels in the request's body, never in an address.
+            Assert.DoesNotContain(Requests.ToArray(), n => n.Contains("secret123"));
             Restart();
             Assert.IsType<AppShell>(Application.Current.MainPage);
         }

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
@@ -294,6 +295,20 @@ namespace SevenDays.Tests
         static int inFlight;
 
         /// <summary>
+        /// Every URL the app has called, in order.
+        /// </summary>
+        public static readonly List<string> Requests = new List<string>();
+
+        /// <summary>
+        /// An API address on this machine where nothing listens, as when the server can't be
+        /// reached.
+        /// </summary>
+        public static string Unreachable()
+        {
+            return "http://127.0.0.1:" + FreePort() + "/api/";
+        }
+
+        /// <summary>
         /// Counts the HTTP requests in flight through the runtime's HttpClient diagnostics.
         /// </summary>
         class HttpCalls : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
@@ -310,6 +325,10 @@ namespace SevenDays.Tests
             {
                 if (e.Key == "System.Net.Http.HttpRequestOut.Start")
                 {
+                    lock (Requests)
+                    {
+                        Requests.Add(((HttpRequestMessage)e.Value.GetType().GetProperty("Request").GetValue(e.Value)).RequestUri.ToString());
+                    }
                     Interlocked.Increment(ref inFlight);
                 }
                 else if (e.Key == "System.Net.Http.HttpRequestOut.Stop")

@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using Microcharts.Forms;
 using Newtonsoft.Json;
 using SevenDays.Helpers;
@@ -115,6 +118,15 @@ namespace SevenDays.Tests
             FriendsViewModel board = Leaderboard();
             Until(() => board.FriendsStats.Count == 1);
             Assert.Equal(("Bob Friend", "Gym"), (board.FriendsStats[0].Name, board.FriendsStats[0].GroupName));
+
+            // On a new install the group isn't on the phone yet; the friend still opens.
+            string email = User.Email;
+            Start();
+            Find<Entry>(Visible(), "EntryEmail").Text = email;
+            Find<Entry>(Visible(), "EntryPassword").Text = "secret123";
+            Click(Visible(), "ButtonLogin");
+            Until(() => Application.Current.MainPage is AppShell);
+            Assert.Empty(((FriendPage)OpenFriend()).FriendGroups);
         }
 
         [Fact]
@@ -133,9 +145,20 @@ namespace SevenDays.Tests
             Assert.Equal("Walk at six?", sent.Message);
             Call<ChatMessageModel>("chat/messageinsert", bob, "POST", new ChatMessageModel { FriendUserID = User.UserID, Message = "Yes!" });
             Until(() => ((ChatMessagesPage)chat).ChatMessages.Any(n => n.Message == "Yes!"), 8000);
-            // Back to the chats list, which stops the page's polling timer.
+
+            // Back to the chats list while a poll waits on a server that doesn't answer: once that
+            // poll fails, the page's polling timer stays stopped.
+            TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            APIEndPointHelper.apiUrl = "http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/api/";
+            Until(() => Requests.ToArray().Any(n => n.StartsWith(APIEndPointHelper.apiUrl + "chat/messages")), 8000);
             Shell.Current.Navigation.PopAsync();
+            silent.Stop();
+            APIEndPointHelper.apiUrl = ApiUrl;
             Settle();
+            int polls = Requests.ToArray().Count(n => n.Contains("chat/messages"));
+            Thread.Sleep(6000);
+            Assert.Equal(polls, Requests.ToArray().Count(n => n.Contains("chat/messages")));
         }
 
         [Fact]

@@ -160,6 +160,14 @@ namespace SevenDays.Tests
             Click(reminder, "ButtonSave");
             Assert.Equal("Please select which days you would like to receive your reminder.", LastDialog.Message);
             Assert.Empty(ServerReminders(HabitIDOf(page)));
+
+            // Closing the unsaved habit removes its reminders from the server.
+            Find<Switch>(reminder, "SwitchMonday").IsToggled = true;
+            Click(reminder, "ButtonSave");
+            Assert.Single(ServerReminders(HabitIDOf(page)));
+            int habitID = HabitIDOf(page);
+            Click(page, "ButtonCircleClose");
+            Assert.Empty(ServerReminders(habitID));
         }
 
         [Fact]

@@ -24,7 +24,13 @@ namespace SevenDays.Tests
         public void QuotesListTodaysQuoteAndSearchListsThatPersonsQuotesInTheSameColours()
         {
             StartAsNewUser();
+            // A list that the server couldn't give loads when the page next appears.
+            SevenDays.Helpers.APIEndPointHelper.apiUrl = Unreachable();
             QuoteManagementPage page = OpenQuotes();
+            Assert.Empty(Quotes(page));
+            SevenDays.Helpers.APIEndPointHelper.apiUrl = ApiUrl;
+            OpenTab("7 Days");
+            OpenTab("More");
             QuoteModel today = Assert.Single(Quotes(page));
             Assert.Equal(Get("quote/details?quoteid=0").GetProperty("QuoteID").GetInt32(), today.QuoteID);
 

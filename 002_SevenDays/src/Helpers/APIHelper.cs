@@ -38,7 +38,7 @@ namespace SevenDays.Helpers
 		}
 		public static async Task<UserModel> UserLogin(string email, string password)
 		{
-			APIResponseModel response = await APIEndPointHelper.APICall("users/login" + "?email=" + Uri.EscapeDataString(email ?? "") + "&password=" + Uri.EscapeDataString(password ?? ""), null, "GET", false);//false for NO ID
+			APIResponseModel response = await APIEndPointHelper.APICall("users/login", new UserModel { Email = email ?? "", Password = password ?? "" }, "POST", false);//false for NO ID
 			UserModel user = null;
 			if (response.Success)
 			{

@@ -63,7 +63,7 @@ namespace SevenDays.Helpers
                         HabitID = habit.HabitID,
                         HabitName = habit.Name,
                         HabitColourID = habit.ColourID,
-                        GroupName = _groups.Where(n => n.GroupID == habit.GroupID).FirstOrDefault().Name,
+                        GroupName = _groups.Where(n => n.GroupID == habit.GroupID).FirstOrDefault()?.Name,
                         Date = weekStart.AddDays(i - 1),
                         Day = weekStart.AddDays(i - 1).ToString("dddd"),
                         Goal = (habit.FrequencyID == (int)SevenDaysConstants.FrequencyList.Daily ? habit.Goal : 1),

@@ -98,10 +98,10 @@ namespace SevenDays.Helpers
                     {
                         // Get the details of the group
                         var gs = App.Database.FriendGroupsList();
-                        // Throws if the group id is not in the local group list, because
-                        // FirstOrDefault yields null.
-                        fs.GroupName = gs.Where(n => n.GroupID == groupID).FirstOrDefault().Name;
-                        fs.GroupColourID = gs.Where(n => n.GroupID == groupID).FirstOrDefault().ColourID;
+                        // A group id that is not in the local group list gives no name and the
+                        // no-group colour.
+                        fs.GroupName = gs.Where(n => n.GroupID == groupID).FirstOrDefault()?.Name;
+                        fs.GroupColourID = gs.Where(n => n.GroupID == groupID).FirstOrDefault()?.ColourID ?? 12;
                         fs.GroupCount = 1;
 
                         groupIDs.Add(new KeyValueModel { Key = fs.UserID.ToString(), Value = groupID.ToString() });
@@ -135,7 +135,7 @@ namespace SevenDays.Helpers
             }
             else if (groupFilter == 2)
             {
-                // All groups
+                // Multiple groups
                 friendsStats = friendsStats.Where(n => n.GroupCount > 1).ToList();
             }
             else if (groupFilter >= 10)
@@ -266,10 +266,10 @@ namespace SevenDays.Helpers
                 if (groupID > 0)
                 {
                     var gs = App.Database.FriendGroupsList();
-                    // Throws if the id is not in the local group list. Mirrors the group logic in
-                    // FriendsStatsCleanAndSort, which must be kept in step.
-                    fs.GroupName = gs.Where(n => n.GroupID == groupID).FirstOrDefault().Name;
-                    fs.GroupColourID = gs.Where(n => n.GroupID == groupID).FirstOrDefault().ColourID;
+                    // An id that is not in the local group list gives no name. Mirrors the group
+                    // logic in FriendsStatsCleanAndSort, which must be kept in step.
+                    fs.GroupName = gs.Where(n => n.GroupID == groupID).FirstOrDefault()?.Name;
+                    fs.GroupColourID = gs.Where(n => n.GroupID == groupID).FirstOrDefault()?.ColourID ?? 12;
                     fs.GroupCount = 1;
                 }
                 else

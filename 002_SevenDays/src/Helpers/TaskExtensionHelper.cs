@@ -20,7 +20,7 @@ namespace SevenDays.Helpers
             return task.ContinueWith(async t =>
             {
                 await MainThread.InvokeOnMainThreadAsync(() => action(t.Result));
-            }, TaskScheduler.FromCurrentSynchronizationContext());
+            }, TaskScheduler.FromCurrentSynchronizationContext()).Unwrap();
         }
         /// <summary>
         /// Continues the wth.
@@ -33,7 +33,7 @@ namespace SevenDays.Helpers
             return task.ContinueWith(async t =>
             {
                 await MainThread.InvokeOnMainThreadAsync(action);
-            }, TaskScheduler.FromCurrentSynchronizationContext());
+            }, TaskScheduler.FromCurrentSynchronizationContext()).Unwrap();
         }
     }
 }

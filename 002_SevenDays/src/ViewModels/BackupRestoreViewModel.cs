@@ -129,7 +129,7 @@ namespace SevenDays.ViewModels
             }
             else
             {
-                var days = (int)Math.Round((DateTime.Now - date).TotalDays, MidpointRounding.AwayFromZero);
+                var days = (DateTime.Now.Date - date.Date).Days;
 
                 label += days + " Days Ago";
             }
@@ -166,7 +166,8 @@ namespace SevenDays.ViewModels
 
                 var cloudBlockBlob = blobContainer.GetBlockBlobReference(item.BlobName);
 
-                var deleted = await cloudBlockBlob.DeleteIfExistsAsync();
+                // A blob that is already gone counts as deleted, so its record can still go.
+                var deleted = await cloudBlockBlob.DeleteIfExistsAsync() || !await cloudBlockBlob.ExistsAsync();
                 if (deleted)
                 {
                     var deletedResult = await APIHelper.UserBackupDelete(item.BackupID);

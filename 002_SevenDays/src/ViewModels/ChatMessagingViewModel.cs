@@ -16,6 +16,7 @@ namespace SevenDays.ViewModels
     {
         ChatsModel Chat;
         Timer TimerChat;
+        bool Showing;
         Boolean UpdateChats;
 
         private ObservableCollection<object> messages;
@@ -71,6 +72,7 @@ namespace SevenDays.ViewModels
         {
             try
             {
+                Showing = true;
                 TimerChat = new System.Timers.Timer();
                 TimerChat.Elapsed += OnTimedEvent;
                 TimerChat.Interval = 100;
@@ -86,6 +88,7 @@ namespace SevenDays.ViewModels
         {
             try
             {
+                Showing = false;
                 TimerChat.Enabled = false;
                 if (UpdateChats)
                 {
@@ -131,8 +134,10 @@ namespace SevenDays.ViewModels
                         long lastMessageID = 0;
                         if (localChatMessages != null && localChatMessages.Count() > 0)
                         {
-                            var lastMessage = localChatMessages.OrderByDescending(n => n.MsgID).FirstOrDefault();
-                            lastMessageID = lastMessage.MsgID;
+                            // Own messages are stored as soon as they are sent, so the poll starts after the
+                            // friend's newest one.
+                            var lastMessage = localChatMessages.Where(n => n.UserID != user.UserID).OrderByDescending(n => n.MsgID).FirstOrDefault();
+                            lastMessageID = lastMessage?.MsgID ?? 0;
                         }
                         var getMessages = await APIHelper.ChatMessages(Chat.FriendUserID, lastMessageID, false);
                         if (getMessages != null && getMessages.Count > 0)
@@ -142,6 +147,8 @@ namespace SevenDays.ViewModels
                             {
                                 foreach (ChatMessageModel item in getMessages)
                                 {
+                                    if (localChatMessages != null && localChatMessages.Any(n => n.MsgID == item.MsgID))
+                                        continue;
                                     item.SentText = CalendarHelper.DaysAgo(item.Sent);
                                     App.Database.ChatMessageUpsert(item);
                                     Messages.Add(new TextMessage()
@@ -160,7 +167,7 @@ namespace SevenDays.ViewModels
             catch { }
             finally
             {
-                TimerChat.Enabled = true;
+                TimerChat.Enabled = Showing;
             }
         }
         private async void SendMessage(object obj)

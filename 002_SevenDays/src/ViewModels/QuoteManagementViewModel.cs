@@ -62,8 +62,9 @@ namespace SevenDays.ViewModels
 
                         await ExecuteLoadItemsCommand();
 
-                        // Set only after both loads finish without throwing out of this block.
-                        _loaded = true;
+                        // A loaded list always holds today's quote, so an empty one means the load
+                        // failed and the next appearance tries again.
+                        _loaded = Quotes.Count > 0;
                     }
                     else
                     {

@@ -16,6 +16,7 @@ namespace SevenDays.Views
         ChatsModel Chat;
         bool UpdateChats = false;
         Timer TimerChat;
+        bool Showing;
         public ObservableCollection<ChatMessageModel> ChatMessages;
 
         public ChatMessagesPage(ChatsModel chat)
@@ -36,6 +37,7 @@ namespace SevenDays.Views
                 await LoadMessages();
 
                 //Periodically check and post message updates.
+                Showing = true;
                 TimerChat = new Timer();
                 TimerChat.Elapsed += new ElapsedEventHandler(OnTimedEvent);
                 TimerChat.Interval = 5000;
@@ -53,6 +55,7 @@ namespace SevenDays.Views
             try
             {
                 //Stop periodically checking and posting message updates.
+                Showing = false;
                 TimerChat.Enabled = false;
 
                 // Sent only after the timer stops, so the chat list refreshes once the user
@@ -173,8 +176,8 @@ namespace SevenDays.Views
             try
             {
                 // Disabling first keeps ticks from overlapping while the fetch awaits; the finally
-                // re-enables it. Resetting to 5000 undoes the 100 ms fast recheck set after
-                // sending.
+                // re-enables it while the page is shown. Resetting to 5000 undoes the 100 ms fast
+                // recheck set after sending.
                 TimerChat.Enabled = false;
                 TimerChat.Interval = 5000;
 
@@ -217,7 +220,7 @@ namespace SevenDays.Views
             catch {}
             finally
             {
-                TimerChat.Enabled = true;
+                TimerChat.Enabled = Showing;
             }
         }
 

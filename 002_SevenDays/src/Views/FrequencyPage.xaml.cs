@@ -76,12 +76,12 @@ namespace SevenDays.Views
 
         private async void ButtonSave_Clicked(object sender, EventArgs e)
         {
+            // Stops a second tap from saving twice while the alerts or the database work are
+            // still pending.
+            if (IsBusy)
+                return;
             try
             {
-                // Stops a second tap from saving twice while the alerts or the database work are
-                // still pending.
-                if (IsBusy)
-                    return;
                 IsBusy = true;
 
                 var frequencyItem = (FrequencyModel)PickerFrequency.SelectedItem;

@@ -176,9 +176,11 @@ namespace SevenDays.Views
                 var user = App.Database.UserGet();
 
                 // Each ID is looked up in the locally stored group list. An ID with no matching
-                // local group makes FirstOrDefault return null, and reading Name then throws.
+                // local group, such as one not yet fetched on this phone, is skipped.
                 foreach (var l in list)
                 {
+                    if (!groups.Any(n => n.GroupID == l))
+                        continue;
                     FriendsGroupModel newModel = new FriendsGroupModel()
                     {
                         GroupID = l,

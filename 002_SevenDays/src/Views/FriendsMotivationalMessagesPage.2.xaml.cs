@@ -45,7 +45,7 @@ namespace SevenDays.Views
 			};
 			rootGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(50) });
 			rootGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1) });
-			rootGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+			rootGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
 
 			// Title bar
 			var titleBar = new StackLayout

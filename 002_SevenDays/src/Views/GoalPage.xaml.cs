@@ -292,14 +292,14 @@ namespace SevenDays.Views
 
         async void ButtonSave_Clicked(object sender, EventArgs e)
         {
+            // IsBusy stops a second tap from saving twice while the first save is still
+            // awaiting.
+            if (IsBusy == true)
+            {
+                return;
+            }
             try
             {
-                // IsBusy stops a second tap from saving twice while the first save is still
-                // awaiting.
-                if (IsBusy == true)
-                {
-                    return;
-                }
                 IsBusy = true;
 
                 GoalModel goal = App.Database.GoalGet(GoalID);

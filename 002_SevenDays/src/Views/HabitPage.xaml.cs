@@ -329,14 +329,14 @@ namespace SevenDays.Views
 
         private async void ButtonSave_Clicked(object sender, EventArgs e)
         {
+            // IsBusy guards against double taps. It is cleared in finally, including on the
+            // early returns below.
+            if (IsBusy == true) 
+            { 
+                return; 
+            }
             try
             {
-                // IsBusy guards against double taps. It is cleared in finally, including on the
-                // early returns below.
-                if (IsBusy == true) 
-                { 
-                    return; 
-                }
                 IsBusy = true;
 
                 HabitModel habit = App.Database.HabitGet(HabitID);
@@ -692,9 +692,9 @@ namespace SevenDays.Views
             try
             {
                 IsBusy = true;
-                App.Database.HabitDeleteIncomplete();
-
                 HabitModel habit = App.Database.HabitGet(HabitID);
+
+                App.Database.HabitDeleteIncomplete();
                 if (habit != null && habit.Complete == false && habit.Reminders > 0 && GeneralHelper.HasInternetAccess() == true)
                 {
                     await APIHelper.HabitRemindersDeleteAll(habit.HabitID);
@@ -752,8 +752,9 @@ namespace SevenDays.Views
         {
             LabelNoEndDate.IsVisible = false;
             DatePickerEndDate.IsVisible = true;
-            // Focus opens the platform date dialog at once. The date is only stored once
-            // DateSelected fires.
+            // The shown date is stored at once, since confirming it unchanged raises no
+            // DateSelected; Focus then opens the platform date dialog.
+            DatePickerEndDate_DateSelected(DatePickerEndDate, null);
             DatePickerEndDate.Focus();
         }
 

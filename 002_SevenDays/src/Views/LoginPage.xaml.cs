@@ -66,11 +66,11 @@ namespace SevenDays.Views
 
         private async void ButtonCreate_Clicked(object sender, System.EventArgs e)
         {
+            // Ignores repeat taps while the push is in progress, so one tap opens one creation
+            // page.
+            if (IsBusy) return;
             try
             {
-                // Ignores repeat taps while the push is in progress, so one tap opens one creation
-                // page.
-                if (IsBusy) return;
                 IsBusy = true;
                 await Navigation.PushAsync(new AccountCreationCountryPage(null));
                 IsBusy = false;

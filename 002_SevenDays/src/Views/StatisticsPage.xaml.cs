@@ -225,15 +225,13 @@ namespace SevenDays.Views
             labelBestStreak.Text = BestStreakSubText + beststreak.ToString();
         }
 
-        private void IndividualHabitStreaks_Tapped(object sender, EventArgs e)
+        private async void IndividualHabitStreaks_Tapped(object sender, EventArgs e)
         {
+            if (IsBusy) { return; }
             try
             {
-                if (IsBusy) { return; }
                 IsBusy = true;
-                // PushAsync is not awaited, so IsBusy is cleared as soon as navigation starts and
-                // the catch only sees errors thrown synchronously.
-                Shell.Current.Navigation.PushAsync(new Views.StatisticsHabitStreaksPage());
+                await Shell.Current.Navigation.PushAsync(new Views.StatisticsHabitStreaksPage());
             }
             catch (Exception ex)
             {
@@ -245,13 +243,13 @@ namespace SevenDays.Views
             }
         }
 
-        private void IndividualHabitCompletion_Tapped(object sender, EventArgs e)
+        private async void IndividualHabitCompletion_Tapped(object sender, EventArgs e)
         {
+            if (IsBusy) { return; }
             try
             {
-                if (IsBusy) { return; }
                 IsBusy = true;
-                Shell.Current.Navigation.PushAsync(new Views.StatisticsHabitCompletionPage());
+                await Shell.Current.Navigation.PushAsync(new Views.StatisticsHabitCompletionPage());
             }
             catch (Exception ex)
             {
@@ -263,13 +261,13 @@ namespace SevenDays.Views
             }
         }
 
-        private void IndividualHabitMetrics_Tapped(object sender, EventArgs e)
+        private async void IndividualHabitMetrics_Tapped(object sender, EventArgs e)
         {
+            if (IsBusy) { return; }
             try
             {
-                if (IsBusy) { return; }
                 IsBusy = true;
-                Shell.Current.Navigation.PushAsync(new Views.StatisticsHabitMetricsPage());
+                await Shell.Current.Navigation.PushAsync(new Views.StatisticsHabitMetricsPage());
             }
             catch (Exception ex)
             {

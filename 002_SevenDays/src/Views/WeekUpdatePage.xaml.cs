@@ -399,10 +399,11 @@ namespace SevenDays.Views
 
         private async void ButtonMove_Clicked(object sender, EventArgs e)
         {
+            // A second tap while the first move is still closing the page is ignored.
+            if (IsBusy)
+                return;
             try
             {
-                // Unlike the other handlers this one does not return early when IsBusy is already
-                // set.
                 IsBusy = true;
 
                 // DayOfWeek runs Sunday=0..Saturday=6, so +1 gives Sunday=1, Monday=2 ...
