@@ -133,14 +133,6 @@ namespace SevenDays.Tests
             Assert.IsType<HabitPage>(Visible());
         }
 
-        static void LogIn(string email, string password)
-        {
-            Page login = Assert.IsType<LoginPage>(Visible());
-            Find<Entry>(login, "EntryEmail").Text = email;
-            Find<Entry>(login, "EntryPassword").Text = password;
-            Click(login, "ButtonLogin");
-        }
-
         static string Finish(Page details)
         {
             ClearDialogs();

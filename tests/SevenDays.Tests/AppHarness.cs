@@ -123,6 +123,17 @@ namespace SevenDays.Tests
             return (App)Xamarin.Forms.Application.Current;
         }
 
+        /// <summary>
+        /// Logs in on the login page with the given email and password.
+        /// </summary>
+        public static void LogIn(string email, string password)
+        {
+            Page login = Assert.IsType<SevenDays.Views.LoginPage>(Visible());
+            Find<Entry>(login, "EntryEmail").Text = email;
+            Find<Entry>(login, "EntryPassword").Text = password;
+            Click(login, "ButtonLogin");
+        }
+
         public static string NewEmail()
         {
             return "user" + Guid.NewGuid().ToString("N").Substring(0, 10) + "@mail.example";

@@ -122,9 +122,7 @@ namespace SevenDays.Tests
             // On a new install the group isn't on the phone yet; the friend still opens.
             string email = User.Email;
             Start();
-            Find<Entry>(Visible(), "EntryEmail").Text = email;
-            Find<Entry>(Visible(), "EntryPassword").Text = "secret123";
-            Click(Visible(), "ButtonLogin");
+            LogIn(email, "secret123");
             Until(() => Application.Current.MainPage is AppShell);
             Assert.Empty(((FriendPage)OpenFriend()).FriendGroups);
         }

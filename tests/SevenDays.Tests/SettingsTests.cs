@@ -172,10 +172,7 @@ namespace SevenDays.Tests
 
             Assert.IsType<LoginPage>(Visible());
             Restart();
-            Page login = Assert.IsType<LoginPage>(Visible());
-            Find<Entry>(login, "EntryEmail").Text = email;
-            Find<Entry>(login, "EntryPassword").Text = "secret123";
-            Click(login, "ButtonLogin");
+            LogIn(email, "secret123");
             Until(() => Application.Current.MainPage is Shell);
             Assert.Single(App.Database.HabitList());
         }

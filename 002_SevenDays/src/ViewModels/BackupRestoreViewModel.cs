@@ -166,19 +166,17 @@ namespace SevenDays.ViewModels
 
                 var cloudBlockBlob = blobContainer.GetBlockBlobReference(item.BlobName);
 
-                // A blob that is already gone counts as deleted, so its record can still go.
-                var deleted = await cloudBlockBlob.DeleteIfExistsAsync() || !await cloudBlockBlob.ExistsAsync();
-                if (deleted)
+                // DeleteIfExists answers false only when the blob is already gone, so the record
+                // goes either way.
+                await cloudBlockBlob.DeleteIfExistsAsync();
+                var deletedResult = await APIHelper.UserBackupDelete(item.BackupID);
+                if (deletedResult)
                 {
-                    var deletedResult = await APIHelper.UserBackupDelete(item.BackupID);
-                    if (deletedResult)
-                    {
-                        Restores.Remove(item);
-                    }
-                    else
-                    {
-                        await Application.Current.MainPage.DisplayAlert("Backups", "Unable to delete backup. Please try again.", "Close");
-                    }
+                    Restores.Remove(item);
+                }
+                else
+                {
+                    await Application.Current.MainPage.DisplayAlert("Backups", "Unable to delete backup. Please try again.", "Close");
                 }
             }
             catch (Exception ex)

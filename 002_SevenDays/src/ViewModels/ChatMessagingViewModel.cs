@@ -134,8 +134,8 @@ namespace SevenDays.ViewModels
                         long lastMessageID = 0;
                         if (localChatMessages != null && localChatMessages.Count() > 0)
                         {
-                            // Own messages are stored as soon as they are sent, so the poll starts after the
-                            // friend's newest one.
+                            // Own messages are stored as soon as they are sent, so the poll starts
+                            // after the friend's newest one.
                             var lastMessage = localChatMessages.Where(n => n.UserID != user.UserID).OrderByDescending(n => n.MsgID).FirstOrDefault();
                             lastMessageID = lastMessage?.MsgID ?? 0;
                         }

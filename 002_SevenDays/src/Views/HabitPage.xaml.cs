@@ -693,8 +693,8 @@ namespace SevenDays.Views
             {
                 IsBusy = true;
                 HabitModel habit = App.Database.HabitGet(HabitID);
-
                 App.Database.HabitDeleteIncomplete();
+
                 if (habit != null && habit.Complete == false && habit.Reminders > 0 && GeneralHelper.HasInternetAccess() == true)
                 {
                     await APIHelper.HabitRemindersDeleteAll(habit.HabitID);
