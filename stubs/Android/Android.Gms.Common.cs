@@ -8,11 +8,16 @@ namespace Android.Gms.Common
         public static GoogleApiAvailability Instance { get; } = new GoogleApiAvailability();
 
         /// <summary>
-        /// The stand-in phone has Play Services: 0 is ConnectionResult.Success.
+        /// The stand-in phone has Play Services.
         /// </summary>
         public int IsGooglePlayServicesAvailable(Context context)
         {
-            return 0;
+            return ConnectionResult.Success;
         }
+    }
+
+    public class ConnectionResult
+    {
+        public const int Success = 0;
     }
 }

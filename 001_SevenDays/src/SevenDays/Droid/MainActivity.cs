@@ -2,17 +2,13 @@ using System;
 using Android.App;
 using Android.OS;
 using Android.Runtime;
-using Microcharts.Droid;
 using SevenDays.Models;
 using Xamarin.Forms;
-using Plugin.InAppBilling;
 using Android.Content;
-using Java.Util.Concurrent;
 using WindowsAzure.Messaging.NotificationHubs;
 using Android.Content.PM;
 using Android.Gms.Common;
 using Xamarin.Essentials;
-using Environment = System.Environment;
 
 namespace SevenDays.Droid
 {
@@ -35,7 +31,7 @@ namespace SevenDays.Droid
             try
             {
                 // Extras is null on a normal launcher start, so both IDs stay 0.
-                if (this.Intent.Extras == null == false)
+                if (this.Intent.Extras != null)
                 {
                     // Stops at the first recognised key, so a notification carries either a quote
                     // or a friend's progress, never both; which one wins depends on key order.
@@ -123,8 +119,7 @@ namespace SevenDays.Droid
                 {
                     if (CheckSelfPermission("android.permission.POST_NOTIFICATIONS") != Permission.Granted)
                     {
-                        string[] p = new string[] { "android.permission.POST_NOTIFICATIONS" };
-                        this.RequestPermissions(p, 0);
+                        this.RequestPermissions(new string[] { "android.permission.POST_NOTIFICATIONS" }, 0);
                     }
                 }
             }
@@ -147,7 +142,7 @@ namespace SevenDays.Droid
                 var queryResult = GoogleApiAvailability.Instance.IsGooglePlayServicesAvailable(this);
                 // Any status other than success, including ones the user could resolve, counts as
                 // unavailable.
-                if (queryResult != 0)
+                if (queryResult != ConnectionResult.Success)
                 {
                     return false;
                 }
@@ -178,12 +173,11 @@ namespace SevenDays.Droid
                 try
                 {
                     string name = AppConstants.NotificationChannelName;
-                    string description = string.Empty;
                     // The channel name doubles as its ID, so renaming the constant creates a new
                     // channel.
                     var channel = new NotificationChannel(name, name, NotificationImportance.Default)
                     {
-                        Description = description
+                        Description = string.Empty
                     };
 
                     var notificationManager = (NotificationManager)GetSystemService(NotificationService);
