@@ -90,20 +90,20 @@ namespace SevenDays
             // cannot crash startup.
             try
             {
-                string currentPage = "appshell";
+                string shellPageName = "appshell";
                 var page = Application.Current.MainPage;
                 if (GlobalAndroidNotificationQuoteID > 0)
                 {
                     // Navigation only happens when the shell is showing; on the intro page the
                     // notification ID is still cleared, so the tap is dropped rather than replayed
                     // later.
-                    if (page.ToString().ToLower().Contains(currentPage))
+                    if (page.ToString().ToLower().Contains(shellPageName))
                         Shell.Current.Navigation.PushModalAsync(new QuotePage(GlobalAndroidNotificationQuoteID, null, false));
                     GlobalAndroidNotificationQuoteID = 0;
                 }
                 else if (GlobalAndroidNotificationFriendID > 0)
                 {
-                    if (page.ToString().ToLower().Contains(currentPage))
+                    if (page.ToString().ToLower().Contains(shellPageName))
                         Shell.Current.CurrentItem.CurrentItem = Shell.Current.CurrentItem.Items.Where(n => n.Title == "Friends").FirstOrDefault();
                     GlobalAndroidNotificationFriendID = 0;
                 }

@@ -1,3 +1,4 @@
+using SevenDays.Enums;
 using SevenDays.Models;
 using Xamarin.Forms;
 
@@ -15,9 +16,9 @@ namespace SevenDays.DataTemplateSelectors
         {
             switch (((GoalsDisplayModel)item).DisplayType)
             {
-                case 1:
+                case (int)GoalsDisplayTypeEnum.Header:
                     return GoalHeaderTemplate;
-                case 3:
+                case (int)GoalsDisplayTypeEnum.Intro:
                     return NoGoalsCreatedTemplate;
             }
 

@@ -11,7 +11,7 @@ namespace SevenDays.DataTemplateSelectors
 
         protected override DataTemplate OnSelectTemplate(object item, BindableObject container)
         {
-            if (((StatisticsHabitStreaksDisplayModel)item).DisplayType == 1)
+            if (((StatisticsHabitStreaksDisplayModel)item).DisplayType == (int)StatisticsStreakDisplayType.Group)
             {
                 return StatHeaderTemplate;
             }

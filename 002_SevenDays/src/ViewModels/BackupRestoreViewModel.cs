@@ -227,10 +227,8 @@ namespace SevenDays.ViewModels
                     var blobClient = storage.CreateCloudBlobClient();
                     var blobContainer = blobClient.GetContainerReference("backups");
 
-                    var blobName = item.BlobName;
-                    var cloudBlockBlob = blobContainer.GetBlockBlobReference(blobName);
+                    var cloudBlockBlob = blobContainer.GetBlockBlobReference(item.BlobName);
 
-                    json = string.Empty;
                     using (var streamReader = new StreamReader(await cloudBlockBlob.OpenReadAsync()))
                     {
                         json = streamReader.ReadToEnd();

@@ -123,7 +123,7 @@ namespace SevenDays.ViewModels
             {
                 TimerChat.Enabled = false;
                 TimerChat.Interval = 5000;
-                if (!base.IsBusy)
+                if (!IsBusy)
                 {   // check for web connection
                     var isConnected = GeneralHelper.HasInternetAccess();
                     if (isConnected)
@@ -188,8 +188,7 @@ namespace SevenDays.ViewModels
                 if (!string.IsNullOrWhiteSpace(messageArgs.Message.Text))
                 {
                     UserModel user = App.Database.UserGet();
-                    ChatMessageModel message;
-                    message = new ChatMessageModel()
+                    ChatMessageModel message = new ChatMessageModel()
                     {
                         UserID = user.UserID,
                         FriendUserID = Chat.FriendUserID,

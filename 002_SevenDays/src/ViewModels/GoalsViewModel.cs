@@ -85,7 +85,7 @@ namespace SevenDays.ViewModels
         #region Methods
         private void SetTitle()
         {
-            GoalsTitle = (Int32)((App)Application.Current).GlobalGoalYear + " Goals";
+            GoalsTitle = ((App)Application.Current).GlobalGoalYear + " Goals";
         }
         /// <summary>
         /// A changed filter forces a full reload. Otherwise, if GlobalGoalsGoalID is set, only that
@@ -214,7 +214,7 @@ namespace SevenDays.ViewModels
                 }
             }
             UserModel user = App.Database.UserGet();
-            return GoalsHelper.GroupGoals(goals, (int)((App)Application.Current).GlobalGoalYear, user.SettingGoalsPageShowCompletedGoals);
+            return GoalsHelper.GroupGoals(goals, ((App)Application.Current).GlobalGoalYear, user.SettingGoalsPageShowCompletedGoals);
         }
         /// <summary>
         /// With the full-year setting off, only months up to the current one count, and Holiday
@@ -224,7 +224,7 @@ namespace SevenDays.ViewModels
         void SetYearCompleted()
         {
             //Get year completed percentage setting and get counts based on the setting
-            List<GoalModel> goalsYear = App.Database.GoalList().Where(n => n.Year == (int)((App)Application.Current).GlobalGoalYear).ToList();
+            List<GoalModel> goalsYear = App.Database.GoalList().Where(n => n.Year == ((App)Application.Current).GlobalGoalYear).ToList();
             int totalAll = goalsYear.Count();
             int totalCompletedAll = goalsYear.Where(n => n.Status == (int)GoalStatusEnum.Complete).Count();
             var settingYearCompletedPercentageCalculation = App.Database.UserGet().SettingGoalsPageCompletePercentageFullYear;

@@ -157,38 +157,38 @@ namespace SevenDays.ViewModels
         /// </summary>
         private int AppleHealthAutoComplete(long userID, List<CalendarModel> calEntries)
         {
-            int FakeLoadingTime = 0;
+            int healthRequests = 0;
             try
             {
                 DateTime Monday = ((App)Application.Current).GlobalLoadedMonday;
 
                 // Tomorrow's date is the cutoff, so entries for future days beyond tomorrow are
                 // never sent to HealthKit.
-                foreach (var calRow in calEntries.Where(n => n.AppleHealth == true && n.HealthStepCount.HasValue && n.Status == 0 && (n.Date <= DateTime.Now.AddDays(1).Date)))
+                foreach (var calRow in calEntries.Where(n => n.AppleHealth == true && n.HealthStepCount.HasValue && n.Status == (int)SevenDaysConstants.CalendarStatus.Pending && (n.Date <= DateTime.Now.AddDays(1).Date)))
                 {
                     DependencyService.Get<IHealthKitIntegration>().StepCountDay(DateTime.SpecifyKind(calRow.Date, DateTimeKind.Local), calRow.CalendarID, calRow.HealthStepCount.Value);
-                    FakeLoadingTime += 1;
+                    healthRequests += 1;
                 }
 
-                foreach (var calRow in calEntries.Where(n => n.AppleHealth == true && n.HealthActiveEnergyBurned.HasValue && n.Status == 0 && (n.Date <= DateTime.Now.AddDays(1).Date)))
+                foreach (var calRow in calEntries.Where(n => n.AppleHealth == true && n.HealthActiveEnergyBurned.HasValue && n.Status == (int)SevenDaysConstants.CalendarStatus.Pending && (n.Date <= DateTime.Now.AddDays(1).Date)))
                 {
                     DependencyService.Get<IHealthKitIntegration>().CaloriesBurnedDay(DateTime.SpecifyKind(calRow.Date, DateTimeKind.Local), calRow.CalendarID, calRow.HealthActiveEnergyBurned.Value);
-                    FakeLoadingTime += 1;
+                    healthRequests += 1;
                 }
 
-                foreach (var calRow in calEntries.Where(n => n.AppleHealth == true && n.HealthWorkout == "mindfulness" && n.HealthWorkoutMinutes.HasValue && n.Status == 0 && (n.Date <= DateTime.Now.AddDays(1).Date)))
+                foreach (var calRow in calEntries.Where(n => n.AppleHealth == true && n.HealthWorkout == "mindfulness" && n.HealthWorkoutMinutes.HasValue && n.Status == (int)SevenDaysConstants.CalendarStatus.Pending && (n.Date <= DateTime.Now.AddDays(1).Date)))
                 {
                     DependencyService.Get<IHealthKitIntegration>().MindfulMinutesDay(DateTime.SpecifyKind(calRow.Date, DateTimeKind.Local), calRow.CalendarID, calRow.HealthWorkoutMinutes.Value);
-                    FakeLoadingTime += 1;
+                    healthRequests += 1;
                 }
 
                 // All other workout types share one request for the whole span from the loaded
                 // Monday to tomorrow, rather than one per entry. Unlike the loops above, this
                 // check has no date cutoff.
-                if (calEntries.Where(n => n.AppleHealth == true && n.HealthWorkout != null && n.HealthWorkout != "mindfulness" && n.HealthWorkoutMinutes.HasValue && n.Status == 0).Count() > 0)
+                if (calEntries.Where(n => n.AppleHealth == true && n.HealthWorkout != null && n.HealthWorkout != "mindfulness" && n.HealthWorkoutMinutes.HasValue && n.Status == (int)SevenDaysConstants.CalendarStatus.Pending).Count() > 0)
                 {
                     DependencyService.Get<IHealthKitIntegration>().WorkoutComplete(userID, DateTime.SpecifyKind(Monday, DateTimeKind.Local), DateTime.SpecifyKind(DateTime.Now.AddDays(1).Date, DateTimeKind.Local));
-                    FakeLoadingTime += 1;
+                    healthRequests += 1;
                 }
 
             }
@@ -196,11 +196,11 @@ namespace SevenDays.ViewModels
             {
                 
             }
-            if (FakeLoadingTime > 10)
+            if (healthRequests > 10)
             {
                 return 1500;
             }
-            else if (FakeLoadingTime >= 5 && FakeLoadingTime <= 10)
+            else if (healthRequests >= 5 && healthRequests <= 10)
             {
                 return 1000;
             }
@@ -267,7 +267,7 @@ namespace SevenDays.ViewModels
                     var calEntries = App.Database.GetCalendarEntries(((App)App.Current).GlobalLoadedMonday, ((App)App.Current).GlobalLoadedMonday.AddDays(7));
                     if (DeviceInfo.Platform == DevicePlatform.iOS)
                     {
-                        if (calEntries.Where(n => n.AppleHealth == true && (n.Date <= DateTime.Now.AddDays(1).Date) && n.Status == 0).Count() > 0)
+                        if (calEntries.Where(n => n.AppleHealth == true && (n.Date <= DateTime.Now.AddDays(1).Date) && n.Status == (int)SevenDaysConstants.CalendarStatus.Pending).Count() > 0)
                         {
                             // HealthKit requests go out before the delay, so their results can be
                             // written before calEntries is re-read inside the loading mask.

@@ -40,13 +40,13 @@ namespace SevenDays.ViewModels
                 List<HabitModel> habitList = App.Database.HabitList().Where(n => n.MetricID > 0).OrderBy(n => n.Name).ToList();
                 List<MetricModel> metricList = App.Database.MetricList();
 
-                StatisticsHabitMetricsModel vm = null;
+                StatisticsHabitMetricsModel stat = null;
 
                 StatsModel.Clear();
 
                 foreach (HabitModel h in habitList)
                 {
-                    vm = new StatisticsHabitMetricsModel
+                    stat = new StatisticsHabitMetricsModel
                     {
                         MetricName = metricList.Where(n => n.MetricID == h.MetricID).FirstOrDefault().Name,
                         Name = h.Name,
@@ -54,9 +54,9 @@ namespace SevenDays.ViewModels
                     };
 
                     // Habits whose chart helper returns null are left out of the list.
-                    if (vm.StatLineChart != null)
+                    if (stat.StatLineChart != null)
                     {
-                       StatsModel.Add(vm);
+                       StatsModel.Add(stat);
                     }
                 }
             }

@@ -99,12 +99,8 @@ namespace SevenDays.ViewModels
                 FrequencyText = HabitsHelper.FrequencyText(h)
             };
 
-            StatisticsHabitStreaksDisplayModel statRes = new StatisticsHabitStreaksDisplayModel();
-
             // Runs with one-day periods; the "Day" label gets an "s" when the count is not 1.
-            statRes = CalcStreakDays(completeList, incompleteList, todaysDate, minDate, "Day", 1, stat);
-
-            return statRes;
+            return CalcStreakDays(completeList, incompleteList, todaysDate, minDate, "Day", 1, stat);
         }
 
         /// <summary>
@@ -116,7 +112,7 @@ namespace SevenDays.ViewModels
         private StatisticsHabitStreaksDisplayModel CalcStreakDays(List<CalendarModel> complete, List<CalendarModel> incomplete, DateTime today, DateTime start, string period, int days, StatisticsHabitStreaksDisplayModel stat)
         {
             int iCurrent = 0;
-            bool iCurStreakEnded = false;
+            bool currentStreakEnded = false;
             int iBestStreak = 0;
             int streak = 0;
             int streakRecent = 0;
@@ -132,7 +128,7 @@ namespace SevenDays.ViewModels
                     if (complete.Any(n => n.Date >= loopDate && n.Date < loopDate.AddDays(days)) &&
                         !incomplete.Any(n => n.Date >= loopDate && n.Date < loopDate.AddDays(days)))
                     {
-                        if (!iCurStreakEnded)
+                        if (!currentStreakEnded)
                         {
                             iCurrent++;
                         }
@@ -144,7 +140,7 @@ namespace SevenDays.ViewModels
                         // day may still be finished.
                         if (loopDate != today)
                         {
-                            iCurStreakEnded = true;
+                            currentStreakEnded = true;
                         }
                         streak = 0;
                     }
@@ -201,27 +197,27 @@ namespace SevenDays.ViewModels
         /// </summary>
         private DateTime GetMinDate(DateTime start, List<CalendarModel> calList1, List<CalendarModel> calList2)
         {
-            DateTime list1 = start;
-            DateTime list2 = start;
+            DateTime earliest1 = start;
+            DateTime earliest2 = start;
 
             if (calList1.Count() > 0)
             {
-                list1 = calList1.OrderBy(n => n.Date).First().Date;
+                earliest1 = calList1.OrderBy(n => n.Date).First().Date;
             }
 
             if (calList2.Count() > 0)
             {
-                list2 = calList2.OrderBy(n => n.Date).First().Date;
+                earliest2 = calList2.OrderBy(n => n.Date).First().Date;
             }
 
-            if (list1 < start)
+            if (earliest1 < start)
             {
-                start = list1;
+                start = earliest1;
             }
 
-            if (list2 < start)
+            if (earliest2 < start)
             {
-                start = list2;
+                start = earliest2;
             }
 
             return start;
