@@ -260,11 +260,11 @@ namespace SevenDays.Helpers
 
 			//API Call
 			APIResponseModel response = await APIEndPointHelper.APICall(APIMethod, null, "GET", true);
-			KeyValueModel json = new KeyValueModel();
+			KeyValueModel keyValue = new KeyValueModel();
 			if (response.Success)
 			{
-				json = JsonConvert.DeserializeObject<KeyValueModel>(response.Json);
-				code = json.Value;
+				keyValue = JsonConvert.DeserializeObject<KeyValueModel>(response.Json);
+				code = keyValue.Value;
 			}
 			return code;
 		}
@@ -275,11 +275,11 @@ namespace SevenDays.Helpers
 
 			//API Call
 			APIResponseModel response = await APIEndPointHelper.APICall(APIMethod, null, "POST", true);
-			KeyValueModel json = new KeyValueModel();
+			KeyValueModel keyValue = new KeyValueModel();
 			if (response.Success)
 			{
-				json = JsonConvert.DeserializeObject<KeyValueModel>(response.Json);
-				status = Convert.ToInt32(json.Value);
+				keyValue = JsonConvert.DeserializeObject<KeyValueModel>(response.Json);
+				status = Convert.ToInt32(keyValue.Value);
 			}
 			return status;
 		}
@@ -538,8 +538,7 @@ namespace SevenDays.Helpers
 			APIResponseModel response = await APIEndPointHelper.APICall("chat/messageinsert", chatMessage, "POST", true, showLoading);
 			if (response.Success)
 			{
-				ChatMessageModel msg = JsonConvert.DeserializeObject<ChatMessageModel>(response.Json);
-				return msg;
+				return JsonConvert.DeserializeObject<ChatMessageModel>(response.Json);
 			}
 			return null;
 		}

@@ -47,12 +47,12 @@ namespace SevenDays.Helpers
 
                     // The comparison keeps the time of day from StartDate, so a habit started at
                     // 09:00 on a Monday is skipped for that Monday if weekStart is at midnight.
-                    if (habit.StartDate > weekStart.AddDays((double)i - 1))//If day is before creation date
+                    if (habit.StartDate > weekStart.AddDays(i - 1))//If day is before creation date
                     {
                         continue;
                     }
 
-                    if (habit.EndDate != null && habit.EndDate < weekStart.AddDays((double)i - 1))//If day is after end date
+                    if (habit.EndDate != null && habit.EndDate < weekStart.AddDays(i - 1))//If day is after end date
                     {
                         continue;
                     }
@@ -69,7 +69,7 @@ namespace SevenDays.Helpers
                         Goal = (habit.FrequencyID == (int)SevenDaysConstants.FrequencyList.Daily ? habit.Goal : 1),
                         GoalIncrement = habit.GoalIncrement,
                         Total = 0,
-                        Status = 0,
+                        Status = (int)SevenDaysConstants.CalendarStatus.Pending,
                         AppleHealth = habit.AppleHealth,
                         HealthWorkout = habit.HealthWorkout,
                         HealthWorkoutMinutes = habit.HealthWorkoutMinutes,
@@ -80,7 +80,7 @@ namespace SevenDays.Helpers
             }
 
             // Entries are only saved once the whole week is built, so a failure while building
-            // (such as a missing group) saves nothing.
+            // saves nothing.
             foreach (CalendarModel c in _calendar_entries)
             {
                 // The false flag is passed through to SaveCalendarEntry unchanged.
@@ -258,24 +258,24 @@ namespace SevenDays.Helpers
                 return "Never";
             }
 
-            DateTime ph = dateTime.Value;
-            ph = new DateTime(ph.Year, ph.Month, ph.Day);
-            DateTime dt = DateTime.Now.Date;
+            DateTime date = dateTime.Value;
+            date = new DateTime(date.Year, date.Month, date.Day);
+            DateTime today = DateTime.Now.Date;
             TimeSpan span;
             double diff;
 
-            if (ph >= dt)
+            if (date >= today)
             {
                 // Today uses the original time of day, in 12-hour form, not the truncated date.
                 return string.Format("{0:hh:mm tt}", dateTime);
             }
-            else if (ph == dt.AddDays(-1))
+            else if (date == today.AddDays(-1))
             {
                 return "Yesterday";
             }
             else
             {
-                span = new TimeSpan(dt.Ticks - ph.Ticks);
+                span = new TimeSpan(today.Ticks - date.Ticks);
                 diff = Math.Abs(span.TotalSeconds);
 
                 if (diff < 2592000)
@@ -311,15 +311,15 @@ namespace SevenDays.Helpers
                 return "#CFD8DC";
             }
 
-            DateTime ph = dateTime.Value;
-            ph = new DateTime(ph.Year, ph.Month, ph.Day);
-            DateTime dt = DateTime.Now.Date;
+            DateTime date = dateTime.Value;
+            date = new DateTime(date.Year, date.Month, date.Day);
+            DateTime today = DateTime.Now.Date;
 
-            if (ph >= dt.AddDays(-1))
+            if (date >= today.AddDays(-1))
             {
                 return "#28CD41";//Green
             }
-            else if (ph >= dt.AddDays(-3))
+            else if (date >= today.AddDays(-3))
             {
                 return "#FF9F0A";//Amber
             }
@@ -335,22 +335,22 @@ namespace SevenDays.Helpers
         /// </summary>
         public static CalendarModel UpdateStatusFields(CalendarModel e)
         {
-            if (e.Status == 0 && e.Total > 0)
+            if (e.Status == (int)SevenDaysConstants.CalendarStatus.Pending && e.Total > 0)
             {
                 e.StatusLabel = e.Total.ToString() + " / " + e.Goal.ToString() + " Complete";
                 e.StatusColour = "#FF9F0A";
             }
-            else if (e.Status == 1)
+            else if (e.Status == (int)SevenDaysConstants.CalendarStatus.Complete)
             {
                 e.StatusLabel = "Complete";
                 e.StatusColour = "#28CD41";
             }
-            else if (e.Status == 2)
+            else if (e.Status == (int)SevenDaysConstants.CalendarStatus.Failed)
             {
                 e.StatusLabel = "Failed";
                 e.StatusColour = "#FF3B30";
             }
-            else if (e.Status == 3)
+            else if (e.Status == (int)SevenDaysConstants.CalendarStatus.Holiday)
             {
                 e.StatusLabel = "Holiday";
                 e.StatusColour = "#FF375F";
@@ -373,22 +373,22 @@ namespace SevenDays.Helpers
         {
             foreach (CalendarModel e in calEntries)
             {
-                if (e.Status == 0 && e.Total > 0)
+                if (e.Status == (int)SevenDaysConstants.CalendarStatus.Pending && e.Total > 0)
                 {
                     e.StatusLabel = e.Total.ToString() + " / " + e.Goal.ToString() + " Complete";
                     e.StatusColour = "#FF9F0A";
                 }
-                else if (e.Status == 1)
+                else if (e.Status == (int)SevenDaysConstants.CalendarStatus.Complete)
                 {
                     e.StatusLabel = "Complete";
                     e.StatusColour = "#28CD41";
                 }
-                else if (e.Status == 2)
+                else if (e.Status == (int)SevenDaysConstants.CalendarStatus.Failed)
                 {
                     e.StatusLabel = "Failed";
                     e.StatusColour = "#FF3B30";
                 }
-                else if (e.Status == 3)
+                else if (e.Status == (int)SevenDaysConstants.CalendarStatus.Holiday)
                 {
                     e.StatusLabel = "Holiday";
                     e.StatusColour = "#FF375F";
@@ -486,25 +486,25 @@ namespace SevenDays.Helpers
         /// </summary>
         public static DateTime GetMinDate(DateTime start, List<CalendarModel> calList1, List<CalendarModel> calList2)
         {
-            DateTime _start_calendar = start;
-            DateTime _start_logentry = start;
+            DateTime _start_complete = start;
+            DateTime _start_incomplete = start;
 
             if (calList1.Count() > 0)
             {
-                _start_calendar = calList1.OrderBy(n => n.Date).First().Date;
+                _start_complete = calList1.OrderBy(n => n.Date).First().Date;
             }
             if (calList2.Count() > 0)
             {
-                _start_logentry = calList2.OrderBy(n => n.Date).First().Date;
+                _start_incomplete = calList2.OrderBy(n => n.Date).First().Date;
             }
 
-            if (_start_calendar < start)
+            if (_start_complete < start)
             {
-                start = _start_calendar;
+                start = _start_complete;
             }
-            if (_start_logentry < start)
+            if (_start_incomplete < start)
             {
-                start = _start_logentry;
+                start = _start_incomplete;
             }
 
             return start;

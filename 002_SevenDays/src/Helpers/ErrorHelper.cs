@@ -17,12 +17,10 @@ namespace SevenDays.Helpers
         /// </summary>
         public static string LogError(Exception ex, long? userID = null)
         {
-            string _error_details = ex.ToString();
-
             var _error = new ErrorModel()
             {
                 Source = ErrorSource(),
-                Exception = _error_details,
+                Exception = ex.ToString(),
                 FriendlyError = "",
                 UserID = UserIDCheck(userID)
             };
@@ -103,7 +101,7 @@ namespace SevenDays.Helpers
                 }
 
                 string platformVersion = DeviceInfo.VersionString;
-                if (!string.IsNullOrWhiteSpace(platformVersion)) { source += " | " + platformVersion.ToString(); }
+                if (!string.IsNullOrWhiteSpace(platformVersion)) { source += " | " + platformVersion; }
 
                 if (DeviceInfo.DeviceType == DeviceType.Physical)
                 {
@@ -115,13 +113,13 @@ namespace SevenDays.Helpers
                 }
 
                 string deviceModel = DeviceInfo.Model;
-                if (!string.IsNullOrWhiteSpace(deviceModel)) { source += " | " + deviceModel.ToString(); }
+                if (!string.IsNullOrWhiteSpace(deviceModel)) { source += " | " + deviceModel; }
 
                 string deviceManufacturer = DeviceInfo.Manufacturer;
-                if (!string.IsNullOrWhiteSpace(deviceManufacturer)) { source += " | " + deviceManufacturer.ToString(); }
+                if (!string.IsNullOrWhiteSpace(deviceManufacturer)) { source += " | " + deviceManufacturer; }
 
                 string deviceName = DeviceInfo.Name;
-                if (!string.IsNullOrWhiteSpace(deviceName)) { source += " | " + deviceName.ToString(); }
+                if (!string.IsNullOrWhiteSpace(deviceName)) { source += " | " + deviceName; }
             }
             catch
             {

@@ -46,7 +46,7 @@ namespace SevenDays.Helpers
             {
                 // Example: 3 of 7 gives 42.857…, rounded to 43. Math.Round on a decimal uses
                 // banker's rounding, so 12.5 gives 12.
-                results = Convert.ToInt32(Math.Round(Convert.ToDecimal(section) / Convert.ToDecimal(full) *
+                results = Convert.ToInt32(Math.Round(section / full *
                                                      100));
             }
 

@@ -28,8 +28,8 @@ namespace SevenDays.Helpers
 
             for (int i = 10; i > 0; i--)
             {
-                total = calendarItems.Where(n => n.Date >= monday && n.Date < monday.AddDays(7) && n.Status != 3).Count();
-                percentage = GeneralHelper.CalcPercentageInt(calendarItems.Where(n => n.Date >= monday && n.Date < monday.AddDays(7) && n.Status == 1).Count(), total);
+                total = calendarItems.Where(n => n.Date >= monday && n.Date < monday.AddDays(7) && n.Status != (int)SevenDaysConstants.CalendarStatus.Holiday).Count();
+                percentage = GeneralHelper.CalcPercentageInt(calendarItems.Where(n => n.Date >= monday && n.Date < monday.AddDays(7) && n.Status == (int)SevenDaysConstants.CalendarStatus.Complete).Count(), total);
 
                 var entry = new ChartEntry(percentage)
                 {

@@ -16,7 +16,7 @@ namespace SevenDays.Helpers
 
             for (DateTime loopDate = today; start <= loopDate;)
             {
-                if (incomplete.Any(n => n.Date >= loopDate && n.Date < loopDate.AddDays(days) && n.Status == 2))                    // Failed ends the streak
+                if (incomplete.Any(n => n.Date >= loopDate && n.Date < loopDate.AddDays(days) && n.Status == (int)SevenDaysConstants.CalendarStatus.Failed))                    // Failed ends the streak
                 {
                     finished = true;
                     count = 0;
@@ -40,13 +40,11 @@ namespace SevenDays.Helpers
                 loopDate = loopDate.AddDays(-days);
             }
 
-            List<KeyValueModel> ret = new List<KeyValueModel>()
+            return new List<KeyValueModel>()
             {
                 new KeyValueModel() { Key = "currentstreak", Value = currentStreak.ToString() },
                 new KeyValueModel() { Key = "beststreak", Value = bestStreak.ToString() }
             };
-
-            return ret;
         }
     }
 }

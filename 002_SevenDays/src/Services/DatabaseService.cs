@@ -800,15 +800,15 @@ namespace SevenDays.Services
             lock (locker)
             {
                 bool exists = false;
-                CalendarModel calmodel = database.Table<CalendarModel>().Where(n => n.HabitID == calModel.HabitID && n.Date == calModel.Date).FirstOrDefault();
-                if(calmodel != null)
+                CalendarModel existing = database.Table<CalendarModel>().Where(n => n.HabitID == calModel.HabitID && n.Date == calModel.Date).FirstOrDefault();
+                if(existing != null)
                 {
                     exists = true;
                 }
                 if(!exists && calModel.OriginalDate != null)
                 {
-                    calmodel = database.Table<CalendarModel>().Where(n => n.HabitID == calModel.HabitID && (n.OriginalDate == calModel.OriginalDate || n.Date == calModel.OriginalDate)).FirstOrDefault();
-                    if(calmodel != null)
+                    existing = database.Table<CalendarModel>().Where(n => n.HabitID == calModel.HabitID && (n.OriginalDate == calModel.OriginalDate || n.Date == calModel.OriginalDate)).FirstOrDefault();
+                    if(existing != null)
                     {
                         exists = true;
                     }
@@ -817,8 +817,8 @@ namespace SevenDays.Services
                 {
                     // The null check keeps stored rows that have no OriginalDate out of this third
                     // match.
-                    calmodel = database.Table<CalendarModel>().Where(n => n.HabitID == calModel.HabitID && n.OriginalDate != null && n.OriginalDate == calModel.Date).FirstOrDefault();
-                    if (calmodel != null)
+                    existing = database.Table<CalendarModel>().Where(n => n.HabitID == calModel.HabitID && n.OriginalDate != null && n.OriginalDate == calModel.Date).FirstOrDefault();
+                    if (existing != null)
                     {
                         exists = true;
                     }
@@ -826,7 +826,7 @@ namespace SevenDays.Services
                 if(exists && overwrite)
                 {
                     // Update record
-                    calModel.CalendarID = calmodel.CalendarID;
+                    calModel.CalendarID = existing.CalendarID;
                     return database.Update(calModel);
                 }
                 else if(!exists)
@@ -868,7 +868,7 @@ namespace SevenDays.Services
         {
             lock (locker)
             {
-                return database.Table<CalendarModel>().Where(n => n.Status == 1 && n.UserID == ((App)Application.Current).GlobalUser.UserID).ToList();
+                return database.Table<CalendarModel>().Where(n => n.Status == (int)SevenDaysConstants.CalendarStatus.Complete && n.UserID == ((App)Application.Current).GlobalUser.UserID).ToList();
             }
         }
 
@@ -880,7 +880,7 @@ namespace SevenDays.Services
         {
             lock (locker)
             {
-                return database.Table<CalendarModel>().Where(n => n.Status != 1 && n.Status != 3 && n.UserID == ((App)Application.Current).GlobalUser.UserID).ToList();
+                return database.Table<CalendarModel>().Where(n => n.Status != (int)SevenDaysConstants.CalendarStatus.Complete && n.Status != (int)SevenDaysConstants.CalendarStatus.Holiday && n.UserID == ((App)Application.Current).GlobalUser.UserID).ToList();
             }
         }
 
@@ -891,7 +891,7 @@ namespace SevenDays.Services
         {
             lock (locker)
             {
-                return database.Table<CalendarModel>().Where(n => n.Status == 1).Count();
+                return database.Table<CalendarModel>().Where(n => n.Status == (int)SevenDaysConstants.CalendarStatus.Complete).Count();
             }
         }
 
@@ -929,7 +929,7 @@ namespace SevenDays.Services
             lock (locker)
             {
                 // Delete any calendar habit entries with habitid
-                return database.Table<CalendarModel>().Delete(n => n.HabitID == habitID && n.Status == 0); ;
+                return database.Table<CalendarModel>().Delete(n => n.HabitID == habitID && n.Status == (int)SevenDaysConstants.CalendarStatus.Pending);
             }
         }
 
@@ -997,7 +997,7 @@ namespace SevenDays.Services
             {
                 CalendarModel calendarEntry = database.Table<CalendarModel>().Where(n => n.CalendarID == calendarID).FirstOrDefault();
                 calendarEntry.Status = status;
-                if (status == 2 || status == 3) // Completed status or Skipped status
+                if (status == (int)SevenDaysConstants.CalendarStatus.Failed || status == (int)SevenDaysConstants.CalendarStatus.Holiday)
                 {
                     // Delete any current total
                     calendarEntry.Total = 0;
@@ -1029,7 +1029,7 @@ namespace SevenDays.Services
             {
                 CalendarModel calendarEntry = database.Table<CalendarModel>().Where(n => n.CalendarID == calendarID).FirstOrDefault();
                 calendarEntry.Total = 0;
-                calendarEntry.Status = 0;
+                calendarEntry.Status = (int)SevenDaysConstants.CalendarStatus.Pending;
                 return database.Update(CalendarHelper.CleanCalendarEntry(calendarEntry));
             }
         }
@@ -1160,9 +1160,9 @@ namespace SevenDays.Services
                     database.CreateTable<GoalModel>();
                     if (backup != null && backup.Goals != null)
                     {
-                        foreach (var rem in backup.Goals)
+                        foreach (var goal in backup.Goals)
                         {
-                            database.Insert(rem);
+                            database.Insert(goal);
                         }
                     }
 
@@ -1173,7 +1173,7 @@ namespace SevenDays.Services
                     {
                         // Entries with Status 0 are not restored. That is the status
                         // MarkIncompleteCalendarEntry writes.
-                        foreach (var cal in backup.CalendarEntries.Where(n => n.Status != 0).ToList())
+                        foreach (var cal in backup.CalendarEntries.Where(n => n.Status != (int)SevenDaysConstants.CalendarStatus.Pending).ToList())
                         {
                             database.Insert(cal);
                         }
