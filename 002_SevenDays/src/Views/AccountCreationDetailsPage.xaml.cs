@@ -66,8 +66,8 @@ namespace SevenDays.Views
                 if (string.IsNullOrWhiteSpace(EntryFirstName.Text) ||
                     string.IsNullOrWhiteSpace(EntryLastName.Text) ||
                     string.IsNullOrWhiteSpace(EntryEmail.Text) ||
-                    !EntryEmail.Text.ToString().Contains("@") ||
-                    !EntryEmail.Text.ToString().Contains("."))
+                    !EntryEmail.Text.Contains("@") ||
+                    !EntryEmail.Text.Contains("."))
                 {
                     await DisplayAlert("7 Days", "Please complete your name and email address so we can provide support when needed.", "Close");
                     return;

@@ -91,8 +91,6 @@ namespace SevenDays.Views
             var newMessages = await APIHelper.ChatMessages(Chat.FriendUserID, localMsgID);
             if (newMessages != null && newMessages.Count > 0)
             {
-                // If local storage returned null but the server has messages, this dereference
-                // throws and OnAppearing shows the error alert.
                 localMessages.AddRange(newMessages);
 
                 //Save new messages to the local SQLite database.

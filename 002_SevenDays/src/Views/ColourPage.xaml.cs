@@ -110,7 +110,6 @@ namespace SevenDays.Views
                 IsBusy = true;
 
                 Shell.Current.Navigation.PopModalAsync();
-                return;
             }
             catch (Exception ex)
             {                

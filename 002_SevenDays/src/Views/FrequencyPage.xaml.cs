@@ -45,7 +45,7 @@ namespace SevenDays.Views
                 var habit = App.Database.HabitGet(HabitID);
 
                 //Set the frequency picker to the correct value
-                if(habit.FrequencyID == 1 || habit.FrequencyID == 2)
+                if(habit.FrequencyID == (int)SevenDaysConstants.FrequencyList.Daily || habit.FrequencyID == (int)SevenDaysConstants.FrequencyList.Weekly)
                 {
                     // Stored IDs 1 and 2 both map to the single picker entry 100, which stands for
                     // every daily or weekly setting on this screen.
@@ -107,11 +107,11 @@ namespace SevenDays.Views
                     // and as 1 when the goal is higher. OnAppearing maps both back to entry 100.
                     if(frequencyItem.FrequencyID == 100 && PickerGoal.SelectedIndex == 0)
                     {
-                        habit.FrequencyID = 2;
+                        habit.FrequencyID = (int)SevenDaysConstants.FrequencyList.Weekly;
                     }
                     else
                     {
-                        habit.FrequencyID = 1;
+                        habit.FrequencyID = (int)SevenDaysConstants.FrequencyList.Daily;
                     }
                     
                     habit.DaysArray = CalendarHelper.DaysArray(habit.FrequencyID, SwitchMonday.IsToggled, SwitchTuesday.IsToggled, SwitchWednesday.IsToggled, SwitchThursday.IsToggled, SwitchFriday.IsToggled, SwitchSaturday.IsToggled, SwitchSunday.IsToggled);
@@ -120,7 +120,7 @@ namespace SevenDays.Views
                     // example, index 0 saves a goal of 1 and index 9 saves a goal of 10.
                     habit.Goal = PickerGoal.SelectedIndex + 1;
                     //If habit has a daily goal greater than 1, get the selected increment - otherwise set increment to 1
-                    habit.GoalIncrement = (habit.FrequencyID == 1 && habit.Goal > 1) ? PickerIncrement.SelectedIndex + 1 : 1;
+                    habit.GoalIncrement = (habit.FrequencyID == (int)SevenDaysConstants.FrequencyList.Daily && habit.Goal > 1) ? PickerIncrement.SelectedIndex + 1 : 1;
 
                     App.Database.HabitUpdate(habit);
 
@@ -240,8 +240,6 @@ namespace SevenDays.Views
         /// </summary>
         private void PickerFrequency_SelectedIndexChanged(object sender, EventArgs e)
         {
-            var frequency = (FrequencyModel)PickerFrequency.SelectedItem;
-
             LabelGoalPer.Text = "Number Per Day";
 
             ShowIncrement();

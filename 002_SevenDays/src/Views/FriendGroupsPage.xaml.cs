@@ -149,7 +149,7 @@ public partial class FriendGroupsPage : ContentPage
     /// </summary>
     private void LoadColour()
     {
-        this.ButtonColour.BackgroundColor = (Color)Constants.ColourListColour(this.ButtonColourID);
+        this.ButtonColour.BackgroundColor = Constants.ColourListColour(this.ButtonColourID);
     }
 
     /// <summary>
@@ -261,7 +261,7 @@ public partial class FriendGroupsPage : ContentPage
                 await this.DisplayAlert("Group", "Please enter a group name.", "Close"); return;
             }
 
-            string name = this.EntryGroupName.Text.ToString().Trim();
+            string name = this.EntryGroupName.Text.Trim();
 
             var friendGroup = new FriendsGroupModel()
             {
@@ -314,7 +314,7 @@ public partial class FriendGroupsPage : ContentPage
             // A non-numeric ClassId gives 0, which matches no group in the list.
             int.TryParse((sender as Button).ClassId, out int groupID);
 
-            bool answer = await this.DisplayAlert("Are You Sure?", $"If you delete the group, it will also remove anyone from the group.", "Delete Group", "Cancel");
+            bool answer = await this.DisplayAlert("Are You Sure?", "If you delete the group, it will also remove anyone from the group.", "Delete Group", "Cancel");
             if (answer)
             {
                 bool response = await APIHelper.FriendsGroupDelete(groupID);

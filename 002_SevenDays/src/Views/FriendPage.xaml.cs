@@ -143,8 +143,7 @@ namespace SevenDays.Views
                 }
 
                 //Get the latest
-                var api = await APIHelper.FriendGroupsList(true);
-                App.Database.FriendGroupsUpdate(api);
+                App.Database.FriendGroupsUpdate(await APIHelper.FriendGroupsList(true));
 
                 // The current GroupIDs are passed in so the assign page can start from the
                 // existing selection.
@@ -170,22 +169,22 @@ namespace SevenDays.Views
                 // GroupIDs is a comma-separated list of numeric IDs, so "3,7" yields two groups.
                 // Any empty or non-numeric entry makes long.Parse throw, and nothing in this
                 // method catches it.
-                var list = Stats.GroupIDs.Split(',').Select(long.Parse).ToList();
+                var groupIDs = Stats.GroupIDs.Split(',').Select(long.Parse).ToList();
 
                 var groups = App.Database.FriendGroupsList();
                 var user = App.Database.UserGet();
 
                 // Each ID is looked up in the locally stored group list. An ID with no matching
                 // local group, such as one not yet fetched on this phone, is skipped.
-                foreach (var l in list)
+                foreach (var groupID in groupIDs)
                 {
-                    if (!groups.Any(n => n.GroupID == l))
+                    if (!groups.Any(n => n.GroupID == groupID))
                         continue;
                     FriendsGroupModel newModel = new FriendsGroupModel()
                     {
-                        GroupID = l,
-                        Name = groups.Where(n => n.GroupID == l).FirstOrDefault().Name,
-                        ColourID = groups.Where(n => n.GroupID == l).FirstOrDefault().ColourID,
+                        GroupID = groupID,
+                        Name = groups.Where(n => n.GroupID == groupID).FirstOrDefault().Name,
+                        ColourID = groups.Where(n => n.GroupID == groupID).FirstOrDefault().ColourID,
                         UserID = user.UserID
                     };
                     FriendGroups.Add(newModel);

@@ -25,8 +25,8 @@ namespace SevenDays.Views
 		private CustomEntryNoBorder CustEntry100;
 
 		/// <summary>
-		/// Builds the page in code: a fixed 50-unit title row, a 1-unit separator row, then an
-		/// auto-height row holding the scrollable message list.
+		/// Builds the page in code: a fixed 50-unit title row, a 1-unit separator row, then a row
+		/// that fills the rest of the page with the scrollable message list.
 		/// </summary>
 		private void InitializeComponent()
 		{

@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace SevenDays.Views
 {
-    [XamlFilePath("Views/FriendsMotivationalMessagesPage.xaml")]
     public partial class FriendsMotivationalMessagesPage : ContentPage
     {
         long FriendUserID;

@@ -25,17 +25,17 @@ namespace SevenDays.Views
 
             // The picture URL is the base URL plus a file name. A blank or whitespace ProfileImage
             // falls back to "profile.png".
-            var bio = AppConstants.UserPictureUrl;
+            var profileImageUrl = AppConstants.UserPictureUrl;
             if (string.IsNullOrWhiteSpace(user.ProfileImage))
             {
-                bio += "profile.png";
+                profileImageUrl += "profile.png";
             }
             else
             {
-                bio += user.ProfileImage;
+                profileImageUrl += user.ProfileImage;
             }
 
-            ImageProfile.Source = bio;
+            ImageProfile.Source = profileImageUrl;
 
             //Me on Page
             if (user.SettingFriendsPageMe)

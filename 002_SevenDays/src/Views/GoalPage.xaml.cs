@@ -1,4 +1,5 @@
 using SevenDays.CustomElements;
+using SevenDays.Enums;
 using SevenDays.Helpers;
 using SevenDays.Interfaces;
 using SevenDays.Models;
@@ -149,7 +150,7 @@ namespace SevenDays.Views
                     ImageUrl = "icons8mission96.png",
                     Year = DateTime.Now.Year,
                     MonthID = DateTime.Now.Month,
-                    Status = 0,
+                    Status = (int)GoalStatusEnum.Pending,
                     Month = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1),
                     Complete = false,
                     ReminderID = 3
@@ -176,7 +177,7 @@ namespace SevenDays.Views
                     ImageUrl = copyGoal.ImageUrl,
                     Year = copyGoal.Year,
                     MonthID = copyGoal.MonthID,
-                    Status = 0,
+                    Status = (int)GoalStatusEnum.Pending,
                     Month = copyGoal.Month,
                     Complete = false,
                     ReminderID = copyGoal.ReminderID
@@ -250,17 +251,17 @@ namespace SevenDays.Views
             ImageStatusComplete.IsVisible = false;
             ImageStatusFailed.IsVisible = false;
 
-            if (status == 0)
+            if (status == (int)GoalStatusEnum.Pending)
             {
                 ImageStatusPending.IsVisible = true;
             }
 
-            if (status == 1)
+            if (status == (int)GoalStatusEnum.Complete)
             {
                 ImageStatusComplete.IsVisible = true;
             }
 
-            if (status == 2)
+            if (status == (int)GoalStatusEnum.Failed)
             {
                 ImageStatusFailed.IsVisible = true;
             }
@@ -673,9 +674,8 @@ namespace SevenDays.Views
             {
                 IsBusy = true;
                 GoalModel goal = App.Database.GoalGet(GoalID);
-                // Status values are 0 pending, 1 complete and 2 failed, matching UpdateStatus.
-                // They are saved at once rather than on Save.
-                goal.Status = 0;
+                // The status is saved at once rather than on Save.
+                goal.Status = (int)GoalStatusEnum.Pending;
                 App.Database.GoalUpdate(goal);
                 UpdateStatus(goal.Status);
             }
@@ -695,7 +695,7 @@ namespace SevenDays.Views
             {
                 IsBusy = true;
                 GoalModel goal = App.Database.GoalGet(GoalID);
-                goal.Status = 1;
+                goal.Status = (int)GoalStatusEnum.Complete;
                 App.Database.GoalUpdate(goal);
                 UpdateStatus(goal.Status);
             }
@@ -715,7 +715,7 @@ namespace SevenDays.Views
             {
                 IsBusy = true;
                 GoalModel goal = App.Database.GoalGet(GoalID);
-                goal.Status = 2;
+                goal.Status = (int)GoalStatusEnum.Failed;
                 App.Database.GoalUpdate(goal);
                 UpdateStatus(goal.Status);
             }

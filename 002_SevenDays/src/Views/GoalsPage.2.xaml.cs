@@ -16,8 +16,8 @@ namespace SevenDays.Views
             // requests do nothing.
             try
             {
-                var id = Convert.ToInt32(args);
-                CollectionViewGoals.ScrollTo(id, position: ScrollToPosition.Start, animate: false);  
+                var index = Convert.ToInt32(args);
+                CollectionViewGoals.ScrollTo(index, position: ScrollToPosition.Start, animate: false);  
             }
             catch { }
         

@@ -13,19 +13,19 @@ namespace SevenDays.Views
 			// grid and labels; the bindings resolve against that group's GoalsDisplayModel.
 			return new DataTemplate(() => {
 				var grid = new Grid {Style = (Style)FindResource("StyleSecondaryBgGrid"), HorizontalOptions = LayoutOptions.FillAndExpand, Margin = new Thickness(0, 0, 0, 5), Padding = new Thickness(8, 4, 9, 4) };
-				grid.RowDefinitions.Add(new RowDefinition { Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString ("*") });
-				grid.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString ("*") });
+				grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
+				grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
 				// Fixed widths: 100 for the progress bar and 50 for the completion label; the star
 				// column on the left takes whatever width remains for name and years.
-				grid.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("100") });
-				grid.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("50") });
+				grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(100) });
+				grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(50) });
 
 				//Group Header name and Years, on the left
 				var groupNameAndYearsLayout = new StackLayout { Orientation = StackOrientation.Horizontal, Spacing = 4 };
 				// Styles come from the page's resources or, failing that, the application's.
-				var groupNameLabel = new Label { Style = (Style)FindResource("StyleGroupHeaderLabel"), FontSize = (double)new FontSizeConverter().ConvertFromInvariantString("Small"), FontAttributes = (FontAttributes)new FontAttributesConverter().ConvertFromInvariantString("Bold"), VerticalOptions = LayoutOptions.Center, VerticalTextAlignment = (TextAlignment)new TextAlignmentConverter().ConvertFromInvariantString ("Center")};
+				var groupNameLabel = new Label { Style = (Style)FindResource("StyleGroupHeaderLabel"), FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)), FontAttributes = FontAttributes.Bold, VerticalOptions = LayoutOptions.Center, VerticalTextAlignment = TextAlignment.Center};
 				groupNameLabel.SetBinding(Label.TextProperty, new Binding(nameof(GoalsDisplayModel.HeaderGroupName)));
-				var groupYearsLabel = new Label { Style = (Style)FindResource("StyleGroupHeaderSecondaryLabel"), FontSize = (double)new FontSizeConverter().ConvertFromInvariantString("12"), HorizontalOptions = LayoutOptions.Start, VerticalOptions = LayoutOptions.Center, VerticalTextAlignment = (TextAlignment)new TextAlignmentConverter().ConvertFromInvariantString ("Center")};
+				var groupYearsLabel = new Label { Style = (Style)FindResource("StyleGroupHeaderSecondaryLabel"), FontSize = 12, HorizontalOptions = LayoutOptions.Start, VerticalOptions = LayoutOptions.Center, VerticalTextAlignment = TextAlignment.Center};
 				groupYearsLabel.SetBinding(Label.TextProperty, new Binding(nameof(GoalsDisplayModel.HeaderYearLabel)));
 				groupNameAndYearsLayout.Children.Add(groupNameLabel);
 				groupNameAndYearsLayout.Children.Add(groupYearsLabel);
@@ -39,7 +39,7 @@ namespace SevenDays.Views
 				grid.Children.Add(progressBar, 1, 0);
 
 
-				var groupCompleteLabel = new Label { FontSize = (double)new FontSizeConverter().ConvertFromInvariantString("12"), VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.End, VerticalTextAlignment = (TextAlignment)new TextAlignmentConverter().ConvertFromInvariantString ("Center"), Style = (Style)FindResource("StyleGroupHeaderSecondaryLabel")};
+				var groupCompleteLabel = new Label { FontSize = 12, VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.End, VerticalTextAlignment = TextAlignment.Center, Style = (Style)FindResource("StyleGroupHeaderSecondaryLabel")};
 				groupCompleteLabel.SetBinding(Label.TextProperty, new Binding(nameof(GoalsDisplayModel.HeaderCompleteLabel)));
 				grid.Children.Add(groupCompleteLabel, 2, 0);
 

@@ -32,7 +32,7 @@ namespace SevenDays.Views
 		/// </summary>
 		private object LoadGoalItemTemplate()
 		{
-                StackLayout imgStackLayout = new StackLayout
+                StackLayout rowLayout = new StackLayout
                 {
                     Padding = new Thickness(8, 1, 10, 1),
                     Margin = new Thickness(4, 4, 8, 0),
@@ -48,7 +48,7 @@ namespace SevenDays.Views
                 // Path "." passes the whole bound goal item as the command parameter, so the
                 // tapped goal reaches the command.
                 _tap.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding { Path = "." });
-                imgStackLayout.GestureRecognizers.Add(_tap);
+                rowLayout.GestureRecognizers.Add(_tap);
 
                 SwipeGestureRecognizer _swipe = new SwipeGestureRecognizer();
                 _swipe.Direction = SwipeDirection.Right;
@@ -56,7 +56,7 @@ namespace SevenDays.Views
                 // but calls ItemDoubleTapped, so the swipe is the second action on a row.
                 _swipe.SetBinding(SwipeGestureRecognizer.CommandProperty, new Binding { Source = GoalItemsPage, Path = "BindingContext.ItemDoubleTapped" });
                 _swipe.SetBinding(SwipeGestureRecognizer.CommandParameterProperty, new Binding { Path = "." });
-                imgStackLayout.GestureRecognizers.Add(_swipe);
+                rowLayout.GestureRecognizers.Add(_swipe);
 
                 IValueConverter colourConverter = (IValueConverter)FindResource("ValueToColourConverter");
                 IValueConverter imagePaddingConverter = (IValueConverter)FindResource("ImagePaddingConverter");
@@ -69,11 +69,11 @@ namespace SevenDays.Views
                     RowSpacing = 0,
                     ColumnSpacing = 0
                 };
-                gridList.RowDefinitions.Add(new RowDefinition { Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("auto") });
+                gridList.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
                 // A fixed 5-unit first column holds the category colour strip; the "*" column
                 // takes the rest of the row width.
-                gridList.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("5") });
-                gridList.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*") });
+                gridList.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(5) });
+                gridList.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
 
                 StackLayout colourStackLayout = new StackLayout
                 {
@@ -95,9 +95,9 @@ namespace SevenDays.Views
                 // The 50-unit column bounds the picture slot; the image size itself comes from the
                 // converter below, so a converted size above 50 can overflow into the 14-unit
                 // column gap.
-                gridMiddle.RowDefinitions.Add(new RowDefinition { Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("auto") });
-                gridMiddle.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("50") });
-                gridMiddle.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*") });
+                gridMiddle.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+                gridMiddle.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(50) });
+                gridMiddle.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
 
                 var frame = new Frame
                 {
@@ -164,9 +164,9 @@ namespace SevenDays.Views
                     ColumnSpacing = 4
                 };
 
-                gridStatus.RowDefinitions.Add(new RowDefinition { Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("auto") });
-                gridStatus.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("auto") });
-                gridStatus.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*") });
+                gridStatus.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+                gridStatus.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+                gridStatus.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
 
                 StackLayout statusStackLayout = new StackLayout
                 {
@@ -250,7 +250,7 @@ namespace SevenDays.Views
 
                 // The badge is end-aligned in the "*" column, so it sits at the bottom-right of
                 // the status block however wide the category name is.
-                Frame lblCat = new Frame
+                Frame categoryBadge = new Frame
                 {
                     Margin = new Thickness(0, 0, 0, 1),
                     HasShadow = false,
@@ -259,9 +259,9 @@ namespace SevenDays.Views
                     CornerRadius = 12,
                     Padding = new Thickness(12, 6, 12, 6)
                 };
-                lblCat.SetBinding(Frame.BackgroundColorProperty, new Binding("ColourID", converter: colourConverter));
+                categoryBadge.SetBinding(Frame.BackgroundColorProperty, new Binding("ColourID", converter: colourConverter));
                 // A transparent border leaves only the bound fill colour visible.
-                lblCat.BorderColor = Color.Transparent;
+                categoryBadge.BorderColor = Color.Transparent;
                 Label lblCatName = new Label
                 {
                     TextColor = Color.White
@@ -275,8 +275,8 @@ namespace SevenDays.Views
                 // badge past its column.
                 lblCatName.FontSize = 12;
                 lblCatName.Padding = new Thickness(0);
-                lblCat.Content = lblCatName;
-                gridStatus.Children.Add(lblCat, 1, 0);
+                categoryBadge.Content = lblCatName;
+                gridStatus.Children.Add(categoryBadge, 1, 0);
 
                 mainDescStackLayout.Children.Add(gridStatus);
 
@@ -284,10 +284,10 @@ namespace SevenDays.Views
 
                 gridList.Children.Add(gridMiddle, 1, 0);
 
-                // The whole row sits inside imgStackLayout, so the tap and swipe recognizers added
+                // The whole row sits inside rowLayout, so the tap and swipe recognizers added
                 // to it cover every part of the row.
-                imgStackLayout.Children.Add(gridList);
-                return imgStackLayout;
+                rowLayout.Children.Add(gridList);
+                return rowLayout;
         }
     }
 }

@@ -50,10 +50,9 @@ namespace SevenDays.Views
             };
             // The command lives on the view model of the element named "GoalItemsPage", not on
             // this card's own binding context, so the binding sets that element as source and
-            // walks through its BindingContext. FindByName returns null when no such name is
-            // registered in the page's name scope, leaving the binding without that source.
+            // walks through its BindingContext.
             newGoalButton.SetBinding(Button.CommandProperty,
-                new Binding("BindingContext.OnNewGoalCommand", source: this.FindByName("GoalItemsPage")));
+                new Binding("BindingContext.OnNewGoalCommand", source: GoalItemsPage));
 
             var frame = new Frame
             {

@@ -95,7 +95,7 @@ namespace SevenDays.Views
                     return;
                 }
 
-                string groupName = EntryGroupName.Text.ToString().Trim();
+                string groupName = EntryGroupName.Text.Trim();
 
                 GroupModel g = new GroupModel
                 {
@@ -222,13 +222,13 @@ namespace SevenDays.Views
                     return;
                 }
 
-                CustomElements.CustomEntryNoBorder s = (CustomElements.CustomEntryNoBorder)sender;
+                CustomElements.CustomEntryNoBorder entry = (CustomElements.CustomEntryNoBorder)sender;
 
                 //Get the passed in group id and group name fields.
-                int.TryParse(((CustomElements.CustomEntryNoBorder)sender).ClassId, out int groupID);
+                int.TryParse(entry.ClassId, out int groupID);
                 // Text can be null here when the box was cleared, so the Length check below can
                 // throw; the catch turns that into an error alert.
-                string groupName = ((CustomElements.CustomEntryNoBorder)sender).Text;
+                string groupName = entry.Text;
 
                 //Find the stored group for the passed in id.
                 GroupModel g = (from n in Groups where n.GroupID == groupID select n).FirstOrDefault();

@@ -150,7 +150,7 @@ namespace SevenDays.Views
                 {
                     UserID = ((App)App.Current).GlobalUser.UserID,
                     ColourID = HabitsHelper.NextUnusedColour(),
-                    FrequencyID = 2, // Week
+                    FrequencyID = (int)SevenDaysConstants.FrequencyList.Weekly,
                     Goal = 1,
                     StartDate = ((App)App.Current).GlobalCurrentMonday,
                     GroupID = 1, // --
@@ -341,8 +341,7 @@ namespace SevenDays.Views
 
                 HabitModel habit = App.Database.HabitGet(HabitID);
 
-                List<HabitReminderModel> habitReminders = null;
-                habitReminders = App.Database.HabitReminderList(HabitID);
+                List<HabitReminderModel> habitReminders = App.Database.HabitReminderList(HabitID);
 
                 bool hasInternet = GeneralHelper.HasInternetAccess();
                 // Reminders are stored on the server too, so saving a habit that has reminders
@@ -539,7 +538,7 @@ namespace SevenDays.Views
                 HabitModel habit = App.Database.HabitGet(HabitID);
                 if (habit == null) { return; }
 
-                habit.Name = EntryName.Text.ToString().Trim();
+                habit.Name = EntryName.Text.Trim();
                 App.Database.HabitUpdate(habit);
             }
             catch (Exception ex)

@@ -30,10 +30,10 @@ namespace SevenDays.Views
         UserID = ((App)App.Current).GlobalUser.UserID,
         PhoneNotification = 1,
       };
-      LoadHabit();
+      LoadReminder();
     }
 
-    void LoadHabit(){
+    void LoadReminder(){
       EntryMessage.Text = HabitReminder.Message;
       LoadDayToggles(HabitReminder.DaysArray);
       TimePickerTime.Time = new TimeSpan(HabitReminder.Hour, HabitReminder.Minute, 0);

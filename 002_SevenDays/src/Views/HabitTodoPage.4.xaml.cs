@@ -21,10 +21,10 @@ namespace SevenDays.Views
             // The star column takes whatever width is left after the fixed 100 (progress bar) and
             // 50 (completion label) columns. On a 360-wide header with 17 of padding, the title
             // gets 193.
-            header.RowDefinitions.Add(new RowDefinition { Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*") });
-            header.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*") });
-            header.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("100") });
-            header.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("50") });
+            header.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
+            header.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+            header.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(100) });
+            header.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(50) });
 
             var headerStackLayout = new StackLayout();
             Grid.SetRow(headerStackLayout, 0);

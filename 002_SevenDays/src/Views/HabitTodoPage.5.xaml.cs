@@ -192,7 +192,7 @@ namespace SevenDays.Views
         /// </summary>
         private object LoadNoHabitsCreatedTemplate()
         {
-            var stackLayout2 = new StackLayout
+            var root = new StackLayout
             {
                 Padding = new Thickness(10.0, 10.0, 12.0, 14.0),
                 Margin = new Thickness(0.0),
@@ -214,14 +214,14 @@ namespace SevenDays.Views
             // does nothing.
             frame.GestureRecognizers.Add(new TapGestureRecognizer { NumberOfTapsRequired = 1 });
 
-            var stackLayout = new StackLayout
+            var cardContent = new StackLayout
             {
                 Margin = new Thickness(0.0),
                 Padding = new Thickness(0.0),
                 Spacing = 14.0
             };
 
-            var label = new Label
+            var nameLabel = new Label
             {
                 FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
                 FontAttributes = FontAttributes.Bold,
@@ -229,19 +229,19 @@ namespace SevenDays.Views
             };
             // The name is resolved against the card's own binding context, unlike the button's
             // command.
-            label.SetBinding(Label.TextProperty, "HabitName");
-            stackLayout.Children.Add(label);
+            nameLabel.SetBinding(Label.TextProperty, "HabitName");
+            cardContent.Children.Add(nameLabel);
 
-            var label1 = new Label
+            var hintLabel = new Label
             {
                 Text = "Get started by creating your first habit.",
                 FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
                 FontAttributes = FontAttributes.None,
                 HorizontalTextAlignment = TextAlignment.Center
             };
-            stackLayout.Children.Add(label1);
+            cardContent.Children.Add(hintLabel);
 
-            var stackLayout1 = new StackLayout
+            var imageRow = new StackLayout
             {
                 Margin = new Thickness(0.0, 6.0, 0.0, 0.0),
                 Padding = new Thickness(0.0),
@@ -250,35 +250,35 @@ namespace SevenDays.Views
                 HorizontalOptions = LayoutOptions.Center
             };
 
-            var image = new Image
+            var cyclingImage = new Image
             {
                 Source = "icons8cyclingmountainbikeskintype396.png",
                 HeightRequest = 48.0
             };
-            stackLayout1.Children.Add(image);
+            imageRow.Children.Add(cyclingImage);
 
-            var image1 = new Image();
+            var themedImage = new Image();
             // The first source is used in the light theme and the second in the dark theme.
             // Only this picture changes with the theme.
-            image1.SetOnAppTheme<ImageSource>(Image.SourceProperty, "icons8walking.gif", "icons8runningskintype296.png");
-            image1.HeightRequest = 48.0;
+            themedImage.SetOnAppTheme<ImageSource>(Image.SourceProperty, "icons8walking.gif", "icons8runningskintype296.png");
+            themedImage.HeightRequest = 48.0;
             // This only has an effect when the chosen source is animated, as the light-theme
             // gif is.
-            image1.IsAnimationPlaying = true;
-            stackLayout1.Children.Add(image1);
+            themedImage.IsAnimationPlaying = true;
+            imageRow.Children.Add(themedImage);
 
-            var image2 = new Image
+            var yogaImage = new Image
             {
                 Source = "icons8yogaskintype396.png",
                 HeightRequest = 48.0
             };
-            stackLayout1.Children.Add(image2);
+            imageRow.Children.Add(yogaImage);
 
-            stackLayout.Children.Add(stackLayout1);
+            cardContent.Children.Add(imageRow);
 
             var button = new Button
             {
-                BackgroundColor = new Color(0.0, 0.7058823704719543, 1.0, 1.0),
+                BackgroundColor = Color.FromRgb(0, 180, 255),
                 HeightRequest = 34.0,
                 TextColor = Color.White,
                 FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Button)),
@@ -291,11 +291,11 @@ namespace SevenDays.Views
             // The command lives on the page's view model, so the binding goes through
             // BindingContext of the page rather than the card's own context.
             button.SetBinding(Button.CommandProperty, new Binding("BindingContext.OnHabitsCommand", source: HabitTodosListPage));
-            stackLayout.Children.Add(button);
+            cardContent.Children.Add(button);
 
-            frame.Content = stackLayout;
-            stackLayout2.Children.Add(frame);
-            return stackLayout2;
+            frame.Content = cardContent;
+            root.Children.Add(frame);
+            return root;
         }
 	}
 }

@@ -43,7 +43,7 @@ namespace SevenDays.Views
             {
                 Text = "Refresh",
                 FontAttributes = FontAttributes.Bold,
-                TextColor = new Color(0.019607843831181526, 0.6392157077789307, 0.9019607901573181, 1),
+                TextColor = Color.FromRgb(5, 163, 230),
                 FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
                 HorizontalOptions = LayoutOptions.Fill,
                 HorizontalTextAlignment = TextAlignment.Center

@@ -125,10 +125,10 @@ namespace SevenDays.Views
                     {
                         // Profile pictures store the bare blob name, while goals store a full URL
                         // built from it on the same images base.
-                        string azureConnection = AppConstants.UserPictureUrl + blob;
+                        string imageUrl = AppConstants.UserPictureUrl + blob;
 
                         GoalModel goal = App.Database.GoalGet(GoalID);
-                        goal.ImageUrl = azureConnection;
+                        goal.ImageUrl = imageUrl;
                         App.Database.GoalUpdate(goal);
                         // Tells the goal page to reload so the new picture shows.
                         MessagingCenter.Send<Object, Object>(this, "GoalPageRefresh", null);

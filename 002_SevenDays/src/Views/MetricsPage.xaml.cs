@@ -72,7 +72,7 @@ namespace SevenDays.Views
                 }
                 else
                 {
-                    var metricName = EntryMetricName.Text.ToString().Trim();
+                    var metricName = EntryMetricName.Text.Trim();
                     var newMetric = new MetricModel
                     {
                         Name = metricName,
@@ -137,10 +137,10 @@ namespace SevenDays.Views
                 int.TryParse(((Button)sender).ClassId, out metricID);
 
                 // A metric may only be deleted while no habit refers to its ID.
-                var habits = App.Database.HabitList()
+                var habitCount = App.Database.HabitList()
                     .Where(n => n.MetricID == metricID).Count();
 
-                if (habits == 0)
+                if (habitCount == 0)
                 {
                     App.Database.MetricDelete(metricID);
                     LoadMetrics();

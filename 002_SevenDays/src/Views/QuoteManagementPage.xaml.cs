@@ -91,9 +91,9 @@ namespace SevenDays.Views
             {
                 // Text is trimmed before the length check, so "  ab " counts as 2 characters and
                 // is rejected.
-                if (!string.IsNullOrWhiteSpace(SearchBarQuote.Text) && SearchBarQuote.Text.ToString().Trim().Length >= 3)
+                if (!string.IsNullOrWhiteSpace(SearchBarQuote.Text) && SearchBarQuote.Text.Trim().Length >= 3)
                 {
-                    List<QuoteModel> output = await APIHelper.QuoteSearch(SearchBarQuote.Text.ToString().Trim());
+                    List<QuoteModel> output = await APIHelper.QuoteSearch(SearchBarQuote.Text.Trim());
 
                     // Results replace the list; an empty result shows the collection's empty view.
                     _viewModel.Quotes.Clear();

@@ -38,18 +38,18 @@ namespace SevenDays.Views
                     LabelName.Text = user.FirstName + " " + user.LastName;
                 }
 
-                var filePath = AppConstants.UserPictureUrl;
+                var imageUrl = AppConstants.UserPictureUrl;
 
                 if (string.IsNullOrWhiteSpace(user.ProfileImage) == true)
                 {
-                    filePath += "profile.png";
+                    imageUrl += "profile.png";
                 }
                 else
                 {
-                    filePath += user.ProfileImage;
+                    imageUrl += user.ProfileImage;
                 }
 
-                ImageProfile.Source = filePath;
+                ImageProfile.Source = imageUrl;
 
             }
             catch (Exception ex)
@@ -136,13 +136,13 @@ namespace SevenDays.Views
                 {
                     var user = App.Database.UserGet();
                     var blobKey = await ImageHelper.SaveImageToAzure(stream, "images", user.UserID, "-");
-                    var filePath = AppConstants.UserPictureUrl + blobKey;
+                    var imageUrl = AppConstants.UserPictureUrl + blobKey;
 
                     user.ProfileImage = blobKey;
                     App.Database.UserUpdate(user);
 
                     await APIHelper.UserUpdate(user, showLoading: false);
-                    ImageProfile.Source = filePath;
+                    ImageProfile.Source = imageUrl;
                 }
             }
             catch (Exception ex)
@@ -163,11 +163,7 @@ namespace SevenDays.Views
                 return null;
             }
 
-            var newFilePath = Path.Combine(FileSystem.CacheDirectory, photo.FileName);
-
-            var stream = await photo.OpenReadAsync();
-
-            return stream;
+            return await photo.OpenReadAsync();
         }
 
         void Backup_Tapped(System.Object sender, System.EventArgs e)

@@ -1,17 +1,20 @@
-namespace SevenDays.Views {
-    
-    
-    public partial class StatisticsHabitCompletionPage : global::Xamarin.Forms.ContentPage {
-        
-        private global::SevenDays.ViewModels.StatisticsHabitCompletionViewModel _viewModel;
-        
-        public StatisticsHabitCompletionPage() {
-            this.InitializeComponent();
+using SevenDays.ViewModels;
+using Xamarin.Forms;
+
+namespace SevenDays.Views
+{
+    public partial class StatisticsHabitCompletionPage : ContentPage
+    {
+        StatisticsHabitCompletionViewModel _viewModel;
+
+        public StatisticsHabitCompletionPage()
+        {
+            InitializeComponent();
             // The page holds the view model it creates, so OnAppearing reaches the same instance
             // the XAML bindings read StatsModel from.
-            this.BindingContext = _viewModel = new global::SevenDays.ViewModels.StatisticsHabitCompletionViewModel();
+            this.BindingContext = _viewModel = new StatisticsHabitCompletionViewModel();
         }
-        
+
         protected override void OnAppearing()
         {
             base.OnAppearing();

@@ -1,3 +1,4 @@
+using SevenDays.Enums;
 using SevenDays.Helpers;
 using System;
 using System.Collections.Generic;
@@ -56,20 +57,20 @@ namespace SevenDays.Views
         private void LoadAwards()
         {
             List<Models.HabitModel> hab = App.Database.HabitList();
-            int cal = App.Database.CalendarEntriesTotalComplete();
+            int completedEntries = App.Database.CalendarEntriesTotalComplete();
             List<Models.GoalModel> glist = App.Database.GoalList();
             // Reads the best weekly streak back from the label text, so LoadStreaks must run
             // first; if the text does not parse, beststreak stays 0 and awards 7 to 9 stay off.
-            _ = int.TryParse(LabelBestWeekStreak.Text.ToString().Replace(BestStreakSubText, ""), out int beststreak);
+            _ = int.TryParse(LabelBestWeekStreak.Text.Replace(BestStreakSubText, ""), out int beststreak);
 
             // The thresholds are cumulative, so several awards can be switched on in one pass;
             // awards are only ever turned on here, never reset to off.
             if (hab.Count >= 1) { AwardOn(1); }
             if (hab.Count >= 5) { AwardOn(2); }
             if (hab.Count >= 10) { AwardOn(3); }
-            if (cal >= 20) { AwardOn(4); }
-            if (cal >= 50) { AwardOn(5); }
-            if (cal >= 100) { AwardOn(6); }
+            if (completedEntries >= 20) { AwardOn(4); }
+            if (completedEntries >= 50) { AwardOn(5); }
+            if (completedEntries >= 100) { AwardOn(6); }
             if (beststreak >= 1) { AwardOn(7); }
             if (beststreak >= 4) { AwardOn(8); }
             if (beststreak >= 12) { AwardOn(9); }
@@ -77,9 +78,9 @@ namespace SevenDays.Views
             if (glist.Count() >= 5) { AwardOn(11); }
             if (glist.Count() >= 10) { AwardOn(12); }
             // Status 1 counts a goal as completed; awards 13 to 15 need 5, 10 and 50 such goals.
-            if (glist.Where(n => n.Status == 1).Count() >= 5) { AwardOn(13); }
-            if (glist.Where(n => n.Status == 1).Count() >= 10) { AwardOn(14); }
-            if (glist.Where(n => n.Status == 1).Count() >= 50) { AwardOn(15); }
+            if (glist.Where(n => n.Status == (int)GoalStatusEnum.Complete).Count() >= 5) { AwardOn(13); }
+            if (glist.Where(n => n.Status == (int)GoalStatusEnum.Complete).Count() >= 10) { AwardOn(14); }
+            if (glist.Where(n => n.Status == (int)GoalStatusEnum.Complete).Count() >= 50) { AwardOn(15); }
         }
 
         private void AwardOn(int award)
@@ -134,9 +135,9 @@ namespace SevenDays.Views
             {
                 // Entries with status 3 are left out of the weekly total; a week with no counted
                 // entries gets its percentage from CalcPercentageInt with a zero total.
-                total = results.Where(n => n.Date >= week && n.Date < week.AddDays(7) && n.Status != 3).Count();
+                total = results.Where(n => n.Date >= week && n.Date < week.AddDays(7) && n.Status != (int)SevenDaysConstants.CalendarStatus.Holiday).Count();
                 // Example: 4 entries with status 1 out of 8 counted entries in a week gives 50.
-                complete = GeneralHelper.CalcPercentageInt(results.Where(n => n.Date >= week && n.Date < week.AddDays(7) && n.Status == 1).Count(), total, 0);
+                complete = GeneralHelper.CalcPercentageInt(results.Where(n => n.Date >= week && n.Date < week.AddDays(7) && n.Status == (int)SevenDaysConstants.CalendarStatus.Complete).Count(), total, 0);
                 ChartEntry entry = new ChartEntry((float)complete)
                 {
                     Label = week.ToString(LanguageHelper.DateFormat()),
@@ -297,7 +298,7 @@ namespace SevenDays.Views
                 // Each month covers the first of that month up to, but not including, the first of
                 // the next.
                 total = results.Where(n => n.SpecificDate >= firstOfMonth && n.SpecificDate < firstOfMonth.AddMonths(1)).Count();
-                complete = GeneralHelper.CalcPercentageInt(results.Where(n => n.SpecificDate >= firstOfMonth && n.SpecificDate < firstOfMonth.AddMonths(1) && n.Status == 1).Count(), total, 0);
+                complete = GeneralHelper.CalcPercentageInt(results.Where(n => n.SpecificDate >= firstOfMonth && n.SpecificDate < firstOfMonth.AddMonths(1) && n.Status == (int)GoalStatusEnum.Complete).Count(), total, 0);
                 ChartEntry entry = new ChartEntry((float)complete)
                 {
                     Label = firstOfMonth.ToString("MMM yyyy"),

@@ -68,8 +68,8 @@ namespace SevenDays.Views
                     }
                 }
 
-                HabitModel _HabitModel = App.Database.HabitGet(_CalendarModel.HabitID);
-                ChartViewProgress.Chart = MicroChartHelper.CreateHabitChart(_HabitModel);
+                HabitModel habit = App.Database.HabitGet(_CalendarModel.HabitID);
+                ChartViewProgress.Chart = MicroChartHelper.CreateHabitChart(habit);
             }
             catch (Exception ex)
             {
@@ -80,17 +80,17 @@ namespace SevenDays.Views
 
         private void ShowMetricTracking()
         {
-            HabitModel OriginUpdateHabitModel = App.Database.HabitGet(_CalendarModel.HabitID);
-            if (OriginUpdateHabitModel.MetricID > 0)
+            HabitModel habit = App.Database.HabitGet(_CalendarModel.HabitID);
+            if (habit.MetricID > 0)
             {
-                MetricModel _MetricModel = App.Database.MetricGet(OriginUpdateHabitModel.MetricID);
-                MetricName = _MetricModel.Name;
+                MetricModel metric = App.Database.MetricGet(habit.MetricID);
+                MetricName = metric.Name;
                 EntryMetric.Placeholder = "Enter number of " + MetricName.ToLower() + " here";
 
-                CalendarModel CalendarModel = App.Database.GetCalendarEntry(_CalendarModel.CalendarID);
-                if (CalendarModel.Metric != null)
+                CalendarModel storedEntry = App.Database.GetCalendarEntry(_CalendarModel.CalendarID);
+                if (storedEntry.Metric != null)
                 {
-                    EntryMetric.Text = CalendarModel.Metric.ToString();
+                    EntryMetric.Text = storedEntry.Metric.ToString();
                 }
                 StackLayoutMetricTracking.IsVisible = true;
 
@@ -106,17 +106,17 @@ namespace SevenDays.Views
             // Every weekday that already holds an entry for this habit in the loaded week is
             // disabled as a move target, including the entry's own day, so an entry can never be
             // moved onto an occupied day.
-            List<CalendarModel> CalendarModels = App.Database.GetCalendarEntries(((App)Application.Current).GlobalLoadedMonday, ((App)Application.Current).GlobalLoadedMonday.AddDays(7)).Where(n => n.HabitID == _CalendarModel.HabitID)
+            List<CalendarModel> weekEntries = App.Database.GetCalendarEntries(((App)Application.Current).GlobalLoadedMonday, ((App)Application.Current).GlobalLoadedMonday.AddDays(7)).Where(n => n.HabitID == _CalendarModel.HabitID)
                 .ToList();
 
-            foreach (CalendarModel CalendarModel in CalendarModels)
+            foreach (CalendarModel entry in weekEntries)
             {
                 // The button name is built from the weekday, so XAML must define a ButtonMoveDay
                 // button for each value CalendarHelper.DayStringToDayofWeek can return; a missing
                 // one makes the cast yield null and the next line throws.
-                Button Button = (Button)this.FindByName("ButtonMoveDay" + CalendarHelper.DayStringToDayofWeek(CalendarModel.Day).ToString());
-                Button.BackgroundColor = Color.Gray;
-                Button.IsEnabled = false;
+                Button button = (Button)this.FindByName("ButtonMoveDay" + CalendarHelper.DayStringToDayofWeek(entry.Day).ToString());
+                button.BackgroundColor = Color.Gray;
+                button.IsEnabled = false;
             }
         }
 
@@ -129,42 +129,42 @@ namespace SevenDays.Views
 
                 IsBusy = true;
 
-                int TotalCalcualted;
+                int total;
                 // The button text doubles as state: "Complete" means the goal was reached (or the
                 // goal is 1), so the full goal is saved regardless of the label.
                 if(ButtonDone.Text == "Complete")
                 {
-                    TotalCalcualted = _CalendarModel.Goal;
+                    total = _CalendarModel.Goal;
                 }
                 else
                 {
                     // A failed parse leaves the total at 0.
-                    int.TryParse(LabelCurrent.Text, out TotalCalcualted);
+                    int.TryParse(LabelCurrent.Text, out total);
                                         
                     // When the counted total falls short of the goal, the status is cleared to 0
                     // so a previously completed day does not stay marked done.
-                    if(TotalCalcualted != _CalendarModel.Goal)
+                    if(total != _CalendarModel.Goal)
                     {
-                        App.Database.SetStatusCalendarEntry(_CalendarModel.CalendarID, 0);
+                        App.Database.SetStatusCalendarEntry(_CalendarModel.CalendarID, (int)SevenDaysConstants.CalendarStatus.Pending);
                     }                    
                 }                
 
-                App.Database.UpdateTotalCalendarEntry(_CalendarModel.CalendarID, TotalCalcualted);
+                App.Database.UpdateTotalCalendarEntry(_CalendarModel.CalendarID, total);
                 IsBusy = false;
 
                 ((App)Application.Current).GlobalHabitTodoCalendarID = _CalendarModel.CalendarID;
 
-                UserModel UserModel = App.Database.UserGet();
+                UserModel user = App.Database.UserGet();
                 // The server is told about the time-zone offset only when it has changed and a
                 // connection exists; offline, the change is not saved locally either, so it is
                 // retried on the next update.
-                if (UserModel.TimeHourOffset != GeneralHelper.CurrentTimeHoursOffset())
+                if (user.TimeHourOffset != GeneralHelper.CurrentTimeHoursOffset())
                 {
-                    UserModel.TimeHourOffset = GeneralHelper.CurrentTimeHoursOffset();
+                    user.TimeHourOffset = GeneralHelper.CurrentTimeHoursOffset();
                     if (GeneralHelper.HasInternetAccess())
                     {
-                        App.Database.UserUpdate(UserModel);
-                        await APIHelper.UserSetTimeHourOffset(UserModel);
+                        App.Database.UserUpdate(user);
+                        await APIHelper.UserSetTimeHourOffset(user);
                     }                    
                 }
 
@@ -177,8 +177,6 @@ namespace SevenDays.Views
                 {
                     if (GeneralHelper.HasInternetAccess())
                     {
-                        // The ",200|" suffix marks that a review request will be shown, as the
-                        // existing note says.
                         await GeneralHelper.Logs("2|" + _CalendarModel.HabitName + ",200|"); //Represents that a review request will be shown
                     }
                     DependencyService.Get<IRequestRating>().ReqRating();
@@ -203,32 +201,32 @@ namespace SevenDays.Views
         }
         private async Task LogStats()
         {
-            FriendsStatsModel FriendStatsModel = new FriendsStatsModel();
-            FriendStatsModel.Week = ((App)Application.Current).GlobalLoadedMonday;
-            FriendStatsModel.WeekComplete = HabitsHelper.WeekCompletePercentage();
+            FriendsStatsModel stats = new FriendsStatsModel();
+            stats.Week = ((App)Application.Current).GlobalLoadedMonday;
+            stats.WeekComplete = HabitsHelper.WeekCompletePercentage();
 
             // Midnight of the local current day, so date comparisons in the streak calculation
             // ignore the time of day.
             DateTime today = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day);
 
-            List<CalendarModel> _CalendarModelsComplete = App.Database.CalendarEntriesAtleastOneComplete();
-            List<CalendarModel> _CalendarModelsIncompleteAndToday = App.Database.CalendarEntriesAtleastOneIncomplete();
-            DateTime MinDate = CalendarHelper.GetMinDate(today, _CalendarModelsComplete, _CalendarModelsIncompleteAndToday);
+            List<CalendarModel> allCompleteEntries = App.Database.CalendarEntriesAtleastOneComplete();
+            List<CalendarModel> allIncompleteEntries = App.Database.CalendarEntriesAtleastOneIncomplete();
+            DateTime minDate = CalendarHelper.GetMinDate(today, allCompleteEntries, allIncompleteEntries);
 
             // Daily streak measured back from today; the "currentstreak" entry must exist, or
             // FirstOrDefault returns null and the Value access throws.
-            List<KeyValueModel> Streak = StatisticsHelper.CalcStreak(_CalendarModelsComplete, _CalendarModelsIncompleteAndToday, today, MinDate, "Day", 1);
+            List<KeyValueModel> streak = StatisticsHelper.CalcStreak(allCompleteEntries, allIncompleteEntries, today, minDate, "Day", 1);
 
-            FriendStatsModel.DayStreak = Convert.ToInt32(Streak.Where(n => n.Key == "currentstreak").FirstOrDefault().Value);
+            stats.DayStreak = Convert.ToInt32(streak.Where(n => n.Key == "currentstreak").FirstOrDefault().Value);
 
             // The weekly streak only counts entries before next Monday, so days later than the
             // current week do not count, and it steps 7 days at a time from this week's Monday.
-            Streak = StatisticsHelper.CalcStreak(_CalendarModelsComplete.Where(n => n.Date < (CalendarHelper.GetMonday(today).AddDays(7))).ToList(), _CalendarModelsIncompleteAndToday.Where(n => n.Date < (CalendarHelper.GetMonday(today).AddDays(7))).ToList(), CalendarHelper.GetMonday(today), MinDate, "Week", 7);
-            FriendStatsModel.WeekStreak = Convert.ToInt32(Streak.Where(n => n.Key == "currentstreak").FirstOrDefault().Value);
+            streak = StatisticsHelper.CalcStreak(allCompleteEntries.Where(n => n.Date < (CalendarHelper.GetMonday(today).AddDays(7))).ToList(), allIncompleteEntries.Where(n => n.Date < (CalendarHelper.GetMonday(today).AddDays(7))).ToList(), CalendarHelper.GetMonday(today), minDate, "Week", 7);
+            stats.WeekStreak = Convert.ToInt32(streak.Where(n => n.Key == "currentstreak").FirstOrDefault().Value);
 
             if (GeneralHelper.HasInternetAccess())
             {
-                await APIHelper.HeadlineStatsUpsert(FriendStatsModel);
+                await APIHelper.HeadlineStatsUpsert(stats);
             }
         }
 
@@ -243,7 +241,7 @@ namespace SevenDays.Views
 
                 // Status 3 is used for a holiday, 2 for failed; Status >= 1 is what shows the
                 // Reset button in OnAppearing.
-                App.Database.SetStatusCalendarEntry(_CalendarModel.CalendarID, 3);
+                App.Database.SetStatusCalendarEntry(_CalendarModel.CalendarID, (int)SevenDaysConstants.CalendarStatus.Holiday);
                 IsBusy = false;
 
                 ((App)Application.Current).GlobalHabitTodoCalendarID = _CalendarModel.CalendarID;
@@ -270,35 +268,35 @@ namespace SevenDays.Views
 
                 IsBusy = true;
 
-                int n;
+                int classId;
                 // ClassId 0 (or a value that does not parse) steps by one; any other value steps
                 // by GoalIncrement.
-                int.TryParse(((Button)sender).ClassId, out n);
+                int.TryParse(((Button)sender).ClassId, out classId);
 
-                int CurrentValue;
-                int.TryParse(LabelCurrent.Text, out CurrentValue);
-                if(n == 0)
+                int currentValue;
+                int.TryParse(LabelCurrent.Text, out currentValue);
+                if(classId == 0)
                 {
-                    CurrentValue--;
+                    currentValue--;
                 }
                 else
                 {
-                    CurrentValue = CurrentValue - _CalendarModel.GoalIncrement;
+                    currentValue = currentValue - _CalendarModel.GoalIncrement;
                 }
                 
                 // The count is clamped to 0 here and to Goal in ButtonAdd_Clicked, so the label
                 // always stays within 0..Goal.
-                if(CurrentValue < 0)
+                if(currentValue < 0)
                 {
-                    CurrentValue = 0;
+                    currentValue = 0;
                 }
-                LabelCurrent.Text = CurrentValue.ToString();                                
+                LabelCurrent.Text = currentValue.ToString();                                
                 SFCircProgressCompleted.AnimationDuration = 500;
-                SFCircProgressCompleted.Progress = GeneralHelper.CalcPercentageInt(CurrentValue, _CalendarModel.Goal);
+                SFCircProgressCompleted.Progress = GeneralHelper.CalcPercentageInt(currentValue, _CalendarModel.Goal);
 
                 // Reaching the goal exactly switches the Done button to "Complete", which
                 // ButtonDone_Clicked treats as the full goal.
-                if(CurrentValue == _CalendarModel.Goal)
+                if(currentValue == _CalendarModel.Goal)
                 {
                     ButtonDone.Text = "Complete";
                 }
@@ -327,31 +325,31 @@ namespace SevenDays.Views
 
                 IsBusy = true;
                                 
-                int n;
-                int.TryParse(((Button)sender).ClassId, out n);
+                int classId;
+                int.TryParse(((Button)sender).ClassId, out classId);
 
-                int CurrentValue;
-                int.TryParse(LabelCurrent.Text, out CurrentValue);
-                if (n == 0)
+                int currentValue;
+                int.TryParse(LabelCurrent.Text, out currentValue);
+                if (classId == 0)
                 {
-                    CurrentValue++;
+                    currentValue++;
                 }
                 else
                 {
-                    CurrentValue = CurrentValue + _CalendarModel.GoalIncrement;
+                    currentValue = currentValue + _CalendarModel.GoalIncrement;
                 }
 
 
-                if (CurrentValue > _CalendarModel.Goal)
+                if (currentValue > _CalendarModel.Goal)
                 {
-                    CurrentValue = _CalendarModel.Goal;
+                    currentValue = _CalendarModel.Goal;
                 }
-                LabelCurrent.Text = CurrentValue.ToString();
+                LabelCurrent.Text = currentValue.ToString();
                                                 
                 SFCircProgressCompleted.AnimationDuration = 500;
-                SFCircProgressCompleted.Progress = GeneralHelper.CalcPercentageInt(CurrentValue, _CalendarModel.Goal);
+                SFCircProgressCompleted.Progress = GeneralHelper.CalcPercentageInt(currentValue, _CalendarModel.Goal);
 
-                if (CurrentValue == _CalendarModel.Goal)
+                if (currentValue == _CalendarModel.Goal)
                 {
                     ButtonDone.Text = "Complete";
                 }
@@ -379,7 +377,7 @@ namespace SevenDays.Views
 
                 IsBusy = true;
 
-                App.Database.SetStatusCalendarEntry(_CalendarModel.CalendarID, 2);
+                App.Database.SetStatusCalendarEntry(_CalendarModel.CalendarID, (int)SevenDaysConstants.CalendarStatus.Failed);
                 IsBusy = false;
 
                 ((App)Application.Current).GlobalHabitTodoCalendarID = _CalendarModel.CalendarID;
@@ -409,19 +407,19 @@ namespace SevenDays.Views
                 // DayOfWeek runs Sunday=0..Saturday=6, so +1 gives Sunday=1, Monday=2 ...
                 // Saturday=7. Sunday is then remapped to 8 so the week runs Monday=2 through
                 // Sunday=8, matching the move buttons' ClassId values.
-                int FromLoadDay = Convert.ToInt32(_CalendarModel.Date.DayOfWeek) + 1;
+                int fromDay = Convert.ToInt32(_CalendarModel.Date.DayOfWeek) + 1;
                 
-                if (FromLoadDay == 1)
-                    FromLoadDay = 8;                
+                if (fromDay == (int)SevenDaysConstants.DayList.Sunday)
+                    fromDay = 8;                
 
-                int ToLoadDay;
-                int.TryParse(((Button)sender).ClassId, out ToLoadDay);
+                int toDay;
+                int.TryParse(((Button)sender).ClassId, out toDay);
 
                 // Example: an entry on Wednesday (4) moved to the Friday button (6) gives +2 days;
                 // moving Sunday (8) to Monday (2) gives -6, staying inside the same Monday-based
                 // week.
-                int PlusDays = ToLoadDay - FromLoadDay;
-                DateTime NewDate = _CalendarModel.Date.AddDays(PlusDays);
+                int dayShift = toDay - fromDay;
+                DateTime newDate = _CalendarModel.Date.AddDays(dayShift);
                 // OriginalDate is set only on the first move, so repeated moves keep pointing at
                 // the day the entry was first scheduled.
                 if (_CalendarModel.OriginalDate == null)
@@ -429,10 +427,10 @@ namespace SevenDays.Views
                     _CalendarModel.OriginalDate = _CalendarModel.Date;
                 }
 
-                _CalendarModel.Date = NewDate;
+                _CalendarModel.Date = newDate;
                 // Day is stored as the formatted weekday name; GreyOutMoveDays maps that name back
                 // to a button, so it must stay in the same format as DayStringToDayofWeek expects.
-                _CalendarModel.Day = NewDate.ToString("dddd");
+                _CalendarModel.Day = newDate.ToString("dddd");
                 App.Database.SaveCalendarEntry(_CalendarModel, true);
 
                 ((App)Application.Current).GlobalHabitTodoCalendarID = _CalendarModel.CalendarID;
@@ -488,10 +486,10 @@ namespace SevenDays.Views
                 }
                 else
                 {
-                    decimal EntryMetricVal;
+                    decimal metricValue;
                     // Text that does not parse as a decimal is stored as 0.
-                    decimal.TryParse(EntryMetric.Text, out EntryMetricVal);
-                    _CalendarModel.Metric = EntryMetricVal;
+                    decimal.TryParse(EntryMetric.Text, out metricValue);
+                    _CalendarModel.Metric = metricValue;
                 }
                                 
                 // Saved on every keystroke; failures are swallowed so typing is never interrupted
@@ -513,7 +511,6 @@ namespace SevenDays.Views
 
                 IsBusy = true;                
                 Shell.Current.Navigation.PushAsync(new StatisticsHabitMetricsPage());
-                return;
             }
             catch (Exception ex)
             {
