@@ -90,7 +90,7 @@ namespace SevenDays.ViewModels
             List<CalendarModel> completeList = allCompleteEntries.Where(n => n.HabitID == h.HabitID).ToList();
             List<CalendarModel> incompleteList = allIncompleteEntries.Where(n => n.HabitID == h.HabitID).ToList();
 
-            DateTime minDate = GetMinDate(todaysDate, completeList, incompleteList);
+            DateTime minDate = CalendarHelper.GetMinDate(todaysDate, completeList, incompleteList);
 
             StatisticsHabitStreaksDisplayModel stat = new StatisticsHabitStreaksDisplayModel
             {
@@ -189,38 +189,6 @@ namespace SevenDays.ViewModels
             }
 
             return stat;
-        }
-
-        /// <summary>
-        /// Returns the earliest entry date across both lists, or start if none is earlier, so the
-        /// walk never starts after today.
-        /// </summary>
-        private DateTime GetMinDate(DateTime start, List<CalendarModel> calList1, List<CalendarModel> calList2)
-        {
-            DateTime earliest1 = start;
-            DateTime earliest2 = start;
-
-            if (calList1.Count() > 0)
-            {
-                earliest1 = calList1.OrderBy(n => n.Date).First().Date;
-            }
-
-            if (calList2.Count() > 0)
-            {
-                earliest2 = calList2.OrderBy(n => n.Date).First().Date;
-            }
-
-            if (earliest1 < start)
-            {
-                start = earliest1;
-            }
-
-            if (earliest2 < start)
-            {
-                start = earliest2;
-            }
-
-            return start;
         }
 
     }
